@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace SamplePlugin
+{
+    //------------------Modifiers---------------------
+
+
+    public class ModifierSlotConfiguration
+    {
+      
+        public Dictionary<ModifierTier, int> positive = new Dictionary<ModifierTier, int>();
+        public Dictionary<ModifierTier, int> negative = new Dictionary<ModifierTier, int>();
+    }
+}

@@ -1,0 +1,7 @@
+namespace RiskOfRoutes.UI
+{
+    public class ReportPanelUIController
+    {
+    }
+    
+}
