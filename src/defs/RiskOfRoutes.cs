@@ -6,8 +6,6 @@ using RiskOfOptions.Options;
 using RiskOfOptions.OptionConfigs;
 using RoR2;
 using RoR2.ContentManagement;
-using RoR2.Networking;
-using RoR2.Stats;
 using RoR2.UI;
 using System;
 using System.Collections.Generic;
@@ -20,13 +18,10 @@ using UnityEngine.Networking;
 using RoR2.ExpansionManagement;
 using System.IO;
 using static UnityEngine.UI.GridLayoutGroup;
-using UnityEngine.Sprites;
 
 using SamplePlugin;
 using RiskOfRoutes.UI;
-using RoR2.Items;
 using RiskOfRoutes.ModSupport;
-using LordVGames.CleanestHud;
 using RiskOfRoutes.StageModifiers;
 using RiskOfRoutes.Items;
 

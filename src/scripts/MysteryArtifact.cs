@@ -5,8 +5,6 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Reflection.Emit;
-using On;
-using IL;
 
 
 namespace RiskOfRoutes

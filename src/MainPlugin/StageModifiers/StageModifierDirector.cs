@@ -7,14 +7,11 @@ using RiskOfRoutes.Helpers;
 using RiskOfRoutes.Items;
 using RiskOfRoutes.StageModifiers;
 using RoR2;
-using RoR2.Networking;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using static RiskOfRoutes.Helpers.InventoryHelper;
 using static RiskOfRoutes.Helpers.SceneHelper;
-using static RiskOfRoutes.Helpers.ItemHelper;
 using SamplePlugin;
 
 namespace SamplePlugin;
@@ -582,21 +579,21 @@ public class StageModifierDirector : NetworkBehaviour
                 
                 var stack = CalculateStack(modifier, pair.Key);
                 
-                if (modifier.name == nameof(DamagePrinterModifier) || 
-                    modifier.name == nameof(HealingPrinterModifier) || 
-                    modifier.name == nameof(UtilityPrinterModifier) ||
-                    modifier.name == nameof(FoodRelatedPrinterModifier))
+                if (modifier.name == "DamagePrinterModifier" || 
+                    modifier.name == "HealingPrinterModifier" || 
+                    modifier.name == "UtilityPrinterModifier" ||
+                    modifier.name == "FoodRelatedPrinterModifier")
                 {
                     Log.Info($"{nameof(GetNextStageModifiers)}: got printer modifier");
                     List<string> pooltemp = StageModifierCatalog.damageItems;
                         
-                    if(modifier.name == nameof(DamagePrinterModifier)){
+                    if(modifier.name == "DamagePrinterModifier"){
                         pooltemp = StageModifierCatalog.damageItems;
-                    }else if(modifier.name == nameof(HealingPrinterModifier)){
+                    }else if(modifier.name == "HealingPrinterModifier"){
                         pooltemp = StageModifierCatalog.healingItems;
-                    }else if(modifier.name == nameof(UtilityPrinterModifier)){
+                    }else if(modifier.name == "UtilityPrinterModifier"){
                         pooltemp = StageModifierCatalog.utilityItems;
-                    }else if(modifier.name == nameof(FoodRelatedPrinterModifier)){
+                    }else if(modifier.name == "FoodRelatedPrinterModifier"){
                         pooltemp = StageModifierCatalog.foodRelatedItems;
                     }
                         
@@ -652,7 +649,7 @@ public class StageModifierDirector : NetworkBehaviour
 
                 var stack = CalculateStack(modifier, pair.Key);
 
-                if (modifier.name == nameof(EnemyItemModifier))
+                if (modifier.name == "EnemyItemModifier")
                 {
 
                     Log.Info($"Enemy item stack: {stack}");
@@ -1192,5 +1189,47 @@ public class StageModifierDirector : NetworkBehaviour
 
         Log.Error($"{nameof(GetAvailableNodes)}: Current node is null");
         return null;
+    }
+
+    public Vector2 NetworkcurrentNodeSync
+    {
+        get
+        {
+            return this.currentNodeSync;
+        }
+        set
+        {
+            base.SetSyncVar<Vector2>(value, ref this.currentNodeSync, 8U);
+        }
+    }
+
+    public float NetworksyncedBaseCurse
+    {
+        get
+        {
+            return this.syncedBaseCurse;
+        }
+        set
+        {
+            if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+            {
+                base.syncVarHookGuard = true;
+                this.OnBaseCurseSyncedUpdate(value);
+                base.syncVarHookGuard = false;
+            }
+            base.SetSyncVar<float>(value, ref this.syncedBaseCurse, 16U);
+        }
+    }
+
+    public int NetworkcursePerStack
+    {
+        get
+        {
+            return this.cursePerStack;
+        }
+        set
+        {
+            base.SetSyncVar<int>(value, ref this.cursePerStack, 32U);
+        }
     }
 }

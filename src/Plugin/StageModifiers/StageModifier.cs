@@ -2,7 +2,6 @@ using System.Reflection.Emit;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
-using Unity;
 namespace SamplePlugin.StageModifiers
 {
     public abstract class StageModifier

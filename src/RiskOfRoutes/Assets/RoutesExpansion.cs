@@ -13,14 +13,9 @@ using static RiskOfRoutes.Log;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using RoR2.ExpansionManagement;
-using RiskOfRoutes.Buffs;
-using static RiskOfRoutes.RouteMap;
+using static RouteMap;
 using UnityEngine.UI;
-using static RoR2.UI.CharacterSelectController;
 using static RoR2.RoR2Content.Artifacts;
-using static UnityEngine.GraphicsBuffer;
-using UnityEngine.AddressableAssets.ResourceLocators;
-using UnityEngine.ResourceManagement.ResourceProviders;
 
 namespace RiskOfRoutes
 {

@@ -1,5 +1,5 @@
-using EntityStates.BrotherHaunt;
 using EntityStates.FalseSonBoss;
+using R2API;
 using RoR2;
 using System;
 using UnityEngine;
@@ -11,6 +11,40 @@ namespace RiskOfRoutes.Items
     {
         public static ItemDef soulCostCurse;
         public static ItemDef falseSonBless;
+
+        public static void InitializeItems()
+        {
+            if (soulCostCurse == null)
+            {
+                soulCostCurse = CreateItem("SoulCostCurse", ItemTier.NoTier);
+                soulCostCurse.hidden = true;
+                ItemAPI.Add(new CustomItem(soulCostCurse, new ItemDisplayRuleDict(null)));
+            }
+
+            if (falseSonBless == null)
+            {
+                falseSonBless = CreateItem("FalseSonBless", ItemTier.Boss);
+                falseSonBless.pickupIconSprite = AssetManager.falseSonHeartIcon;
+                falseSonBless.pickupModelPrefab = AssetManager.falseSonHeartPrefab;
+                falseSonBless.tags = new ItemTag[] { ItemTag.WorldUnique };
+                ItemAPI.Add(new CustomItem(falseSonBless, new ItemDisplayRuleDict(null)));
+            }
+
+            On.EntityStates.FalseSonBoss.SkyJumpDeathState.GiveColossusItem -= DropBless;
+            On.EntityStates.FalseSonBoss.SkyJumpDeathState.GiveColossusItem += DropBless;
+            Log.Info("InitializeItems: Registered soul cost curse and false son's heart");
+        }
+
+        private static ItemDef CreateItem(string name, ItemTier tier)
+        {
+            ItemDef itemDef = ScriptableObject.CreateInstance<ItemDef>();
+            itemDef.name = name;
+            itemDef.nameToken = $"ITEM_{name.ToUpper()}_NAME";
+            itemDef.pickupToken = $"ITEM_{name.ToUpper()}_PICKUP";
+            itemDef.descriptionToken = $"ITEM_{name.ToUpper()}_DESC";
+            itemDef.deprecatedTier = tier;
+            return itemDef;
+        }
 
         private static void DropBless(On.EntityStates.FalseSonBoss.SkyJumpDeathState.orig_GiveColossusItem orig, SkyJumpDeathState self)
         {

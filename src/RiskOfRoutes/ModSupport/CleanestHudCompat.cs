@@ -130,8 +130,8 @@ namespace RiskOfRoutes.ModSupport
                     {
                         return;
                     }
-                    routeMap.transform.localPosition = (RiskOfRoutes.cleanestHudOption.Value == CleanestHudOption.Center) ? RouteMapUI.CleanestHUDCenterPos : RouteMapUI.CleanestHUDBottomRightPos;
-                    routeMap.transform.localEulerAngles = (RiskOfRoutes.cleanestHudOption.Value == CleanestHudOption.Center) ? new Vector3(0, 0, 0) : new Vector3(0, 6f, 0f);
+                    routeMap.transform.localPosition = (RiskOfRoutes.cleanestHudOption.Value == RiskOfRoutes.CleanestHUDOptions.BottomCenter) ? RouteMapUI.CleanestHUDCenterPos : RouteMapUI.CleanestHUDBottomRightPos;
+                    routeMap.transform.localEulerAngles = (RiskOfRoutes.cleanestHudOption.Value == RiskOfRoutes.CleanestHUDOptions.BottomCenter) ? new Vector3(0, 0, 0) : new Vector3(0, 6f, 0f);
                     RectTransform rectTransf = routeMap.GetComponent<RectTransform>();
                     rectTransf.sizeDelta = RouteMapUI.CleanestHudRectSize;
                     Log.Info("Got it");

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using RiskOfRoutes.StageModifiers;
 
 namespace SamplePlugin
 {

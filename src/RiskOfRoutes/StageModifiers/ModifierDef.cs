@@ -36,7 +36,7 @@ namespace RiskOfRoutes.StageModifiers
         /// <summary>
         /// Based on the assumption that the modifier's cost will implicitly change depending on the difficulty selected
         /// </summary>
-        public ModifierDef(string name, ModifierTier tier, float weight, bool isStackable, bool isNegative, string[] conflicts = null, int maxStack = -1)
+        public ModifierDef(string name, ModifierTier tier, float weight = 1f, bool isStackable = false, bool isNegative = false, string[] conflicts = null, int maxStack = -1)
         {
             this.name = name;
             this.tier = tier;
@@ -57,7 +57,7 @@ namespace RiskOfRoutes.StageModifiers
         /// <summary>
         /// Based on the assumption that the modifier's cost will implicitly change depending on the difficulty selected
         /// </summary>
-        public ModifierDef(string name, ModifierTier tier, float weight, Func<bool> isAvailable, bool isStackable, bool isNegative, string[] conflicts = null, int maxStack = -1)
+        public ModifierDef(string name, ModifierTier tier, float weight, Func<bool> isAvailable, bool isStackable = false, bool isNegative = false, string[] conflicts = null, int maxStack = -1)
         {
             this.name = name;
             this.tier = tier;

@@ -843,7 +843,7 @@ namespace RiskOfRoutes.StageModifiers
                             return null;
                         }
 
-                        return new SamplePlugin.StageModifiers.SceneModifiers.PrinterItemModifier(defName: itemName);
+                        return new SamplePlugin.StageModifiers.SceneModifiers.PrinterItemModifier(internalName: itemName);
                     }
                     else if (def.Contains("_EnemyItem"))
                     {
@@ -857,7 +857,7 @@ namespace RiskOfRoutes.StageModifiers
                             return null;
                         }
 
-                        return new SamplePlugin.StageModifiers.CombatModifiers.EnemyItemsModifier(defName: itemName, stack: stack );
+                        return new SamplePlugin.StageModifiers.CombatModifiers.EnemyItemsModifier(internalName: itemName, stack: stack );
                     }
                     else if (def.Contains("_LunarItem"))
                     {
@@ -871,7 +871,7 @@ namespace RiskOfRoutes.StageModifiers
                             return null;
                         }
 
-                        return new StageModifiers.OtherModifiers.LunarItemsModifier(defName: itemName);
+                        return new StageModifiers.OtherModifiers.LunarItemsModifier(internalName: itemName);
                     }
 
                     var artifactDef = RoR2.ArtifactCatalog.FindArtifactDef(def);

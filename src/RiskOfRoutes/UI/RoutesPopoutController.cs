@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using HG;
+using RiskOfRoutes.StageModifiers;
 using RoR2;
 using RoR2.UI;
 using UnityEngine;

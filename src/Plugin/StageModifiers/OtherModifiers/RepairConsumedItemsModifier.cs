@@ -1,5 +1,4 @@
 using RoR2;
-using RoR2.Items;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

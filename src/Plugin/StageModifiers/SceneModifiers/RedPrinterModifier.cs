@@ -12,11 +12,11 @@ namespace SamplePlugin.StageModifiers.SceneModifiers
         public static InteractableSpawnCard redPrinterSpawnCard;
         public ItemTag tag;
 
-        public RedPrinterModifier(int stack, ItemTag tag = ItemTag.Any)
+        public RedPrinterModifier(int stack, ItemTag itemTag = ItemTag.Any)
         {
             CreateRedPrinterSpawnCard();
             this.stack = stack;
-            this.tag = tag;
+            this.tag = itemTag;
         }
         public override void OnEnd()
         {

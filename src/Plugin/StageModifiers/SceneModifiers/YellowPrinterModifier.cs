@@ -11,11 +11,11 @@ namespace SamplePlugin.StageModifiers.SceneModifiers
         public static InteractableSpawnCard yellowPrinterSpawnCard;
         public ItemTag tag;
 
-        public YellowPrinterModifier(int stack, ItemTag tag = ItemTag.Any)
+        public YellowPrinterModifier(int stack, ItemTag itemTag = ItemTag.Any)
         {
             CreateYellowPrinterSpawnCard();
             this.stack = stack;
-            this.tag = tag;
+            this.tag = itemTag;
 
         }
         public override void OnEnd()

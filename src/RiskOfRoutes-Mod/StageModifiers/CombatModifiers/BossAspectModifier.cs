@@ -1,5 +1,4 @@
 using R2API;
-using RiskOfRoutes.CombatModifiers;
 using RoR2;
 using RoR2.Artifacts;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using RiskOfRoutes.CombatModifiers;
 using RoR2;
 using RoR2.Artifacts;
 using System;

@@ -1,5 +1,3 @@
-using Mono.Cecil.Cil;
-using MonoMod.Cil;
 using RoR2;
 using RoR2.UI;
 using SamplePlugin.StageModifiers.SceneModifiers;

@@ -1,4 +1,3 @@
-using R2API.Networking.Interfaces;
 using RiskOfRoutes.StageModifiers;
 using RiskOfRoutes.UI;
 using RoR2;

@@ -1,0 +1,7 @@
+// Starts the plug-in as the game would, then reads session lines from standard input (see README).
+Host.Start(System.Array.IndexOf(args, "--cleanesthud") >= 0);
+for (string line; (line = System.Console.ReadLine()) != null;)
+{
+    System.Console.WriteLine("> " + line);
+    Host.Line(line);
+}

@@ -1,0 +1,10 @@
+namespace RiskOfRoutes.UI
+{
+    public enum PopoutCycleOption
+    {
+        Default,
+        Negative,
+        Positive,
+        All
+    }
+}
