@@ -254,7 +254,7 @@ namespace RoR2
         }
         static readonly List<CombatDirector> instances = new List<CombatDirector>();
         public static readonly IReadOnlyList<CombatDirector> instancesList = instances;
-        // The game's tiers: none (x1), tier 1 (x6), honor (x3.5, Artifact of Honor), tier 2 (x36, after a loop); changed through reflection by the mod.
+        // The game's tiers: none (x1), tier 1 (x6), honor (x3.5, Artifact of Honor), tier 2 (x36, after a loop), lunar (x6, lunar monsters); changed by the mod through reflection.
         static EliteTierDef[] eliteTiers = CreateEliteTiers();
         static EliteTierDef[] CreateEliteTiers()
         {
@@ -266,6 +266,7 @@ namespace RoR2
                 new EliteTierDef { costMultiplier = 6f, eliteTypes = Of(1), isAvailable = Normal },
                 new EliteTierDef { costMultiplier = 3.5f, eliteTypes = Of(1), isAvailable = r => Normal(r) && RunArtifactManager.instance && RunArtifactManager.instance.IsArtifactEnabled(RoR2Content.Artifacts.EliteOnly) },
                 new EliteTierDef { costMultiplier = 36f, eliteTypes = Of(2), isAvailable = r => Normal(r) && Run.instance && Run.instance.loopClearCount > 0 },
+                new EliteTierDef { costMultiplier = 6f, eliteTypes = Of(3), isAvailable = r => r == SpawnCard.EliteRules.Lunar },
             };
         }
 
@@ -278,12 +279,12 @@ namespace RoR2
         void OnDisable() => instances.Remove(this);
         void FixedUpdate() => monsterCredit += Time.fixedDeltaTime * 0.75f * (1f + 0.4f * (Run.instance ? Run.instance.difficultyCoefficient : 1f));
 
-        // One spawn of the wave's card near the target, as an elite of the dearest tier the credit affords; the card is re-picked from the stage's selection once reset.
+        // One spawn of the wave's card near the target, as an elite of the dearest tier the credit affords; without an override deck the card comes from the stage's selection.
         public bool AttemptSpawnOnTarget(Transform spawnTarget, DirectorPlacementRule.PlacementMode placementMode = DirectorPlacementRule.PlacementMode.Approximate)
         {
             var rng = Run.instance ? Run.instance.stageRng : RoR2Application.rng;
-            monsterCards ??= ClassicStageInfo.instance?.monsterSelection;
-            if (currentMonsterCard == null && monsterCards?.Count > 0) currentMonsterCard = monsterCards.Evaluate(rng.nextNormalizedFloat);
+            var deck = monsterCards ?? ClassicStageInfo.instance?.monsterSelection;
+            if (currentMonsterCard == null && deck?.Count > 0) currentMonsterCard = deck.Evaluate(rng.nextNormalizedFloat);
             var card = currentMonsterCard;
             if (card == null) return false;
             var tier = (card.spawnCard as CharacterSpawnCard)?.noElites == true ? null : eliteTiers.Where(t => t.costMultiplier > 1f && t.isAvailable(card.spawnCard.eliteRules) && t.availableDefs.Count > 0 && card.cost * t.costMultiplier <= monsterCredit).OrderByDescending(t => t.costMultiplier).FirstOrDefault();

@@ -1,5 +1,6 @@
 // Stand-in for Risk of Rain 2: stages (begin/complete events in the game's order), scene exits, the teleporter and its charge, bazaar, arena and seer stations.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
@@ -131,6 +132,8 @@ namespace RoR2
         }
         void OnEnable() => instance = this;
         void OnDisable() { if (instance == this) instance = null; }
+        // Without a fixed destination (the primordial teleporter's is the moon) the exit shows the run's next stage.
+        void Start() { if (sceneExitController && !sceneExitController.destinationScene && Run.instance) sceneExitController.destinationScene = Run.instance.nextStageScene; }
 
         public Interactability GetInteractability(Interactor activator) => activationState == ActivationState.Idle || activationState == ActivationState.Charged ? Interactability.Available : Interactability.Disabled;
         public void AddShrineStack() => shrineBonusStacks++;
@@ -224,23 +227,21 @@ namespace RoR2
         void Awake() => instance = this;
 
         void Start() => On.RoR2.BazaarController.InvokeStart(b => b.OrigStart(), this);
-        // The seers offer scenes of the stage after the one the bazaar was entered from, no two alike.
+        // The seers offer other scenes of the next stage's order (the game's 5% gold-shores chance included), no two alike.
         void OrigStart()
         {
             var run = Run.instance;
-            if (!NetworkServer.active || !run) return;
-            var next = run.nextStageScene;
-            var choices = new WeightedSelection<SceneDef>();
-            if (next && next.destinationsGroup) next.destinationsGroup.AddToWeightedSelection(choices, run.CanPickStage);
+            if (!NetworkServer.active || !run || !run.nextStageScene) return;
+            var scenes = SceneCatalog.allSceneDefs.Where(d => d.stageOrder == run.nextStageScene.stageOrder && d.sceneType == SceneType.Stage && run.CanPickStage(d)).ToList();
             var shop = Array.Find(FindObjectsOfType<SceneExitController>(true), e => e.name.Contains("Shop"));
             foreach (var seer in seerStations)
             {
                 if (!seer) continue;
                 seer.explicitTargetSceneExitController = shop;
-                if (choices.Count == 0) { seer.SetTargetScene(null); continue; }
-                int i = choices.EvaluateToChoiceIndex(run.stageRng.nextNormalizedFloat);
-                seer.SetTargetScene(choices.GetChoice(i).value);
-                choices.RemoveChoice(i);
+                if (scenes.Count == 0) { seer.GetComponent<PurchaseInteraction>().available = false; continue; }
+                var target = run.stageRng.NextElementUniform(scenes);
+                scenes.Remove(target);
+                seer.SetTargetScene(run.stageRng.nextNormalizedFloat < 0.05f ? SceneCatalog.GetSceneDefFromSceneName("goldshores") : target);
             }
         }
     }
