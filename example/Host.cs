@@ -25,8 +25,8 @@ public static class Host
         GameContent.Load();
         Directory.CreateDirectory(Path.Combine("BepInEx", "config"));
         NetworkServer.active = NetworkClient.active = true;
-        if (cleanestHud && !Chainloader.PluginInfos.ContainsKey("LordVGames-CleanestHud-2.0.2"))
-            Chainloader.PluginInfos["LordVGames-CleanestHud-2.0.2"] = new BepInEx.PluginInfo();
+        if (cleanestHud && !Chainloader.PluginInfos.ContainsKey("LordVGames.CleanestHud"))
+            Chainloader.PluginInfos["LordVGames.CleanestHud"] = new BepInEx.PluginInfo { Metadata = new BepInEx.BepInPlugin("LordVGames.CleanestHud", "CleanestHud", "2.0.2") };
         pluginObject = new GameObject("RiskOfRoutes");
         Object.DontDestroyOnLoad(pluginObject);
         pluginObject.AddComponent<RiskOfRoutes.RiskOfRoutes>();
@@ -44,7 +44,13 @@ public static class Host
         var parts = path.Split('/', 2);
         foreach (var root in Object.FindObjectsOfType<Transform>(true).Where(t => !t.parent && t.name == parts[0]))
         {
-            var t = parts.Length > 1 ? root.Find(parts[1]) : root;
+            var t = root;
+            foreach (var p in parts.Length > 1 ? parts[1].Split('/') : new string[0])
+            {   // "name[n]": the n-th child of that name (0-based), for siblings that share a name
+                var k = p.EndsWith("]") ? p.LastIndexOf('[') : -1;
+                t = k < 0 ? t.Find(p) : Enumerable.Range(0, t.childCount).Select(t.GetChild).Where(c => c.name == p.Substring(0, k)).ElementAtOrDefault(int.Parse(p[(k + 1)..^1]));
+                if (!t) break;
+            }
             if (t) return t.gameObject;
         }
         return null;
@@ -121,6 +127,7 @@ public static class Host
                 else opt.SetValue(string.Join(' ', a.SkipWhile(w => w != "=").Skip(1)));
                 EngineLoop.Step();
                 break;
+            case "click" or "show" when !FindPath(line.Substring(a[0].Length + 1)): Console.WriteLine("no such object"); break;
             case "click": FindPath(line.Substring(6)).GetComponent<Button>().onClick.Invoke(); EngineLoop.Step(); break;
             case "show": Show(FindPath(line.Substring(5)).transform, ""); break;
             case "frame": EngineLoop.Step(int.Parse(Arg(1, "1"))); break;

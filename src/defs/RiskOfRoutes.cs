@@ -214,7 +214,7 @@ namespace RiskOfRoutes
             var bannedModifierToList = bannedModifierConfig.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
             foreach (var def in bannedModifierToList) {
                 Log.Info("\t" + def);
-                if (StageModifierCatalog.FindModifier(def) != null)
+                if (StageModifierCatalog.AllDefs.ContainsKey(def))
                     bannedModifierDefs.Add(def);
             }
             var bannedArtifactketList = bannedArtifactConfig.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();

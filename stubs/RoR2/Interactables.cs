@@ -36,7 +36,6 @@ namespace RoR2
     public partial class InteractionDriver : MonoBehaviour
     {
         public GameObject currentInteractable;
-        public Interactor interactor => GetComponent<Interactor>();
     }
 
     public partial class GenericInteraction : MonoBehaviour, IInteractable
@@ -49,10 +48,7 @@ namespace RoR2
         public void OnInteractionBegin(Interactor activator) => onActivation.Invoke(activator);
     }
 
-    public partial class GenericDisplayNameProvider : MonoBehaviour
-    {
-        public string displayToken;
-    }
+    public partial class GenericDisplayNameProvider : MonoBehaviour { }
 
     public partial class GenericInspectInfoProvider : MonoBehaviour, IInspectInfoProvider
     {
@@ -62,7 +58,6 @@ namespace RoR2
     public partial class PurchaseInteraction : NetworkBehaviour, IInteractable
     {
         [Serializable] public class PurchaseEvent : UnityEvent<Interactor> { }
-        public string displayNameToken;
         public CostTypeIndex costType;
         public int cost;
         public bool available = true;

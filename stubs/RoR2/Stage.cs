@@ -36,7 +36,7 @@ namespace RoR2
             if (layout)
             {
                 var root = Instantiate(layout);
-                foreach (var id in root.GetComponentsInChildren<NetworkIdentity>(true)) NetworkServer.Spawn(id.gameObject);
+                foreach (var id in root.GetComponentsInChildren<NetworkIdentity>(true)) if (id) NetworkServer.Spawn(id.gameObject);
             }
             foreach (var pc in PlayerCharacterMasterController.instances)
                 if (pc.master && !pc.master.IsDeadAndOutOfLivesServer()) pc.master.SpawnBody(Vector3.zero, Quaternion.identity);

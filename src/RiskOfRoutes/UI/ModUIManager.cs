@@ -29,6 +29,7 @@ namespace RiskOfRoutes.UI
             On.RoR2.UI.HUD.Awake += HUD_Awake;
 
             On.RoR2.UI.CurrentRunArtifactDisplayDataDriver.Refresh += AddIconsToArtifactDisplay;
+            On.RoR2.UI.GameEndReportPanelController.SetDisplayData += AddMapToStats;
 
 
             if (globalCanvas == null)
@@ -618,6 +619,7 @@ namespace RiskOfRoutes.UI
                     if (portalManager != null && portalManager.isUsingModifiers)
                     {
                         hoveringOverPortal = true;
+                        if (!routePortalPanel.activeSelf) routePortalPanel.SetActive(true);
                         // Only update panel if this is a new portal we're looking at
                         if (lastViewedManager != portalManager)
                         {
@@ -625,7 +627,6 @@ namespace RiskOfRoutes.UI
                             RoutePortalPanelUpdateText(routePortalPanel, portalManager);
                         }
 
-                        if (!routePortalPanel.activeSelf) routePortalPanel.SetActive(true);
                     }
                     else
                     {

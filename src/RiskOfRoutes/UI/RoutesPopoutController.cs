@@ -56,8 +56,8 @@ namespace RiskOfRoutes.UI
                         {
                             if (defaultBanList.Contains(info.name)) banList.Add(info.name);
                         }
-                        configString.Value = string.Join(", ", banList);
                     }
+                    configString.Value = string.Join(", ", banList);
                 }
                 else
                 {

@@ -1,41 +1,73 @@
 using RoR2;
-using SamplePlugin.StageModifiers.SceneModifiers;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Networking;
 
 namespace SamplePlugin.StageModifiers.BossRewardModifiers
 {
     public class AurelioniteModifier : StageModifier
     {
-        // Halcyon Seed: Aurelionite joins the players during the teleporter event
-        ItemDef halcyonSeed;
+        // As the Halcyon Seed does: Aurelionite fights for the players while the teleporter charges
+        CharacterMaster aurelionite;
 
         public override void OnEnd()
         {
             RiskOfRoutes.Log.Info("Aurelionite on end");
-            if (halcyonSeed == null) return;
-
-            foreach (var player in CharacterMaster.readOnlyInstancesList)
-            {
-                if (player.playerCharacterMasterController != null && player.inventory != null && player.inventory.GetItemCountPermanent(halcyonSeed) > 0)
-                {
-                    player.inventory.RemoveItemPermanent(halcyonSeed, 1);
-                }
-            }
+            TeleporterInteraction.onTeleporterBeginChargingGlobal -= TeleporterInteraction_onTeleporterBeginChargingGlobal;
+            TeleporterInteraction.onTeleporterChargedGlobal -= TeleporterInteraction_onTeleporterChargedGlobal;
+            DismissAurelionite();
         }
 
         public override void OnStart()
         {
             RiskOfRoutes.Log.Info("Aurelionite on start");
-            halcyonSeed = PrinterItemModifier.stringToItemDef("TitanGoldDuringTP");
-            if (halcyonSeed == null) return;
+            TeleporterInteraction.onTeleporterBeginChargingGlobal += TeleporterInteraction_onTeleporterBeginChargingGlobal;
+            TeleporterInteraction.onTeleporterChargedGlobal += TeleporterInteraction_onTeleporterChargedGlobal;
+        }
 
-            foreach (var player in CharacterMaster.readOnlyInstancesList)
+        private void TeleporterInteraction_onTeleporterBeginChargingGlobal(TeleporterInteraction teleporter)
+        {
+            if (!NetworkServer.active || aurelionite) return;
+
+            var spawnCard = Addressables.LoadAssetAsync<CharacterSpawnCard>("RoR2/Base/Titan/cscTitanGold.asset").WaitForCompletion();
+            if (spawnCard == null)
             {
-                if (player.playerCharacterMasterController != null && player.inventory != null)
-                {
-                    player.inventory.GiveItemPermanent(halcyonSeed, 1);
-                    RiskOfRoutes.Log.Info("Aurelionite blessing given to " + player.name);
-                }
+                RiskOfRoutes.Log.Error("Aurelionite: Could not load Aurelionite spawn card");
+                return;
             }
+
+            var placementRule = new DirectorPlacementRule
+            {
+                minDistance = 10f,
+                maxDistance = 40f,
+                placementMode = DirectorPlacementRule.PlacementMode.Approximate,
+                spawnOnTarget = teleporter.transform
+            };
+            var directorSpawnRequest = new DirectorSpawnRequest(spawnCard, placementRule, Run.instance.stageRng);
+            directorSpawnRequest.teamIndexOverride = new TeamIndex?(TeamIndex.Player);
+            directorSpawnRequest.ignoreTeamMemberLimit = true;
+
+            var spawnResult = DirectorCore.instance.TrySpawnObject(directorSpawnRequest);
+            aurelionite = spawnResult ? spawnResult.GetComponent<CharacterMaster>() : null;
+            RiskOfRoutes.Log.Info(aurelionite ? "Aurelionite joined the players for the teleporter event" : "Aurelionite: Failed to spawn");
+        }
+
+        private void TeleporterInteraction_onTeleporterChargedGlobal(TeleporterInteraction teleporter)
+        {
+            DismissAurelionite();
+        }
+
+        private void DismissAurelionite()
+        {
+            if (!aurelionite) return;
+
+            CharacterBody characterBody = aurelionite.GetBody();
+            if (characterBody && characterBody.healthComponent && characterBody.healthComponent.alive)
+            {
+                characterBody.healthComponent.Suicide();
+            }
+            RiskOfRoutes.Log.Info("Aurelionite left after the teleporter event");
+            aurelionite = null;
         }
     }
 }

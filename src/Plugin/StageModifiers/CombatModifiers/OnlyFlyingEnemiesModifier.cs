@@ -6,11 +6,13 @@ namespace SamplePlugin.StageModifiers.CombatModifiers
     public class OnlyFlyingEnemiesModifier : StageModifier
     {
         WeightedSelection<DirectorCard> initialSelection;
+        WeightedSelection<DirectorCard> flyingSelection;
 
         public override void OnEnd()
         {
             RiskOfRoutes.Log.Info("OnlyFlying on end");
-            if (initialSelection == null || !ClassicStageInfo.instance) return;
+            // Restore only if no other modifier has rebuilt the selection since
+            if (initialSelection == null || !ClassicStageInfo.instance || ClassicStageInfo.instance.monsterSelection != flyingSelection) return;
 
             ClassicStageInfo.instance.monsterSelection = initialSelection;
             initialSelection = null;
@@ -23,7 +25,7 @@ namespace SamplePlugin.StageModifiers.CombatModifiers
             if (!ClassicStageInfo.instance || ClassicStageInfo.instance.monsterSelection == null) return;
 
             var selection = ClassicStageInfo.instance.monsterSelection;
-            WeightedSelection<DirectorCard> flyingSelection = new WeightedSelection<DirectorCard>(8);
+            flyingSelection = new WeightedSelection<DirectorCard>(8);
             for (int i = 0; i < selection.Count; i++)
             {
                 var choice = selection.GetChoice(i);

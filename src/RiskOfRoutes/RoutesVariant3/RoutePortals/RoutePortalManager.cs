@@ -454,7 +454,7 @@ namespace RiskOfRoutes
             if (stageModifiers != null && stageModifiers.Count > 0)
             {
                 SamplePlugin.StageModifierDirector.instance.reservedModifiers.Clear();
-                SamplePlugin.StageModifierDirector.instance.bannedModifiersRun.Clear();
+                SamplePlugin.StageModifierDirector.instance.bannedModifiersStage.Clear();
 
                 foreach (string item in stageModifiers)
                 {
