@@ -86,6 +86,11 @@ public static class Host
                 if (spawned && a.Contains("boss")) TeleporterInteraction.instance?.bossGroup?.combatSquad.AddMember(spawned.GetComponent<CharacterMaster>());
                 Console.WriteLine(spawned ? $"spawned {spawned.name}" : "spawn failed");
                 break;
+            case "kill": // the player kills every living monster
+                var dead = CharacterMaster.readOnlyInstancesList.Where(m => m.teamIndex == TeamIndex.Monster && m.GetBody()).ToList();
+                dead.ForEach(m => m.GetBody().healthComponent.Suicide());
+                Console.WriteLine($"killed {dead.Count}");
+                break;
             case "buy":
                 var purchase = Object.FindObjectsOfType<PurchaseInteraction>().FirstOrDefault(p => p.name.StartsWith(a[1]));
                 if (!purchase) { Console.WriteLine("no such interactable"); break; }

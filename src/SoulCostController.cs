@@ -38,7 +38,7 @@ namespace RiskOfRoutes
 					if (soulCost > 0)
 					{
 						int stage = SamplePlugin.StageModifierDirector.instance.cursePerStack;
-						float healthCostPerSoul = 0.03f + (stage - 1) * (Mathf.Max(RiskOfRoutes.soulCostStackPercent.Value / 100, 0.25f));
+						float healthCostPerSoul = 0.03f + (stage - 1) * (Mathf.Min(RiskOfRoutes.soulCostStackPercent.Value / 100f, 0.25f));
 						
 						float healthTaken = soulCost * healthCostPerSoul;
 						

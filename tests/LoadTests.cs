@@ -14,10 +14,15 @@ public class LoadTests
         var config = File.ReadAllText(Path.Combine("BepInEx", "config", "dalreria.RiskOfRoutes.cfg"));
         Assert.Contains("Route Map Width = 4", config);
         Assert.Contains("BannedLunarConfig = ", config);
-        Assert.True(ModSettingsManager.mods.Values.Single().options.Count > 50);
+        var options = ModSettingsManager.mods.Values.Single().options;
+        var entries = options.OfType<RiskOfOptions.Options.ConfigOption>().ToList();
+        Assert.Equal(Host.pluginObject.GetComponent<RiskOfRoutes.RiskOfRoutes>().Config.Count, entries.Count); // every bound entry has its option
+        Assert.All(entries, o => Assert.Contains($"{o.entry.Definition.Key} = ", config));
+        Assert.Equal(13, options.OfType<RiskOfOptions.Options.GenericButtonOption>().Count());
         Assert.Contains(RiskOfRoutes.RoutesExpansion.routesExpansion, RoR2.ExpansionManagement.ExpansionCatalog.expansionDefs);
         Assert.NotNull(ArtifactCatalog.FindArtifactDef("Mystery"));
         Assert.NotEqual(ItemIndex.None, RiskOfRoutes.Items.ModItemsManager.falseSonBless.itemIndex);
+        Assert.NotEqual(ItemIndex.None, RiskOfRoutes.Items.ModItemsManager.soulCostCurse.itemIndex);
         Assert.Contains(R2API.PrefabAPI.networkPrefabs, p => p.name == "somethingUnique");
     }
 }

@@ -115,6 +115,8 @@ namespace RoR2
         public void Suicide()
         {
             health = 0f;
+            var death = GetComponent<CharacterDeathBehavior>();
+            if (death) death.OnDeath();
             var m = body ? body.master : null;
             if (m) m.lostBodyToDeath = true;
             if (m && !m.playerCharacterMasterController) Destroy(m.gameObject);
@@ -197,6 +199,7 @@ namespace RoR2
             MinionGroup.Leave(this);
             ownerMaster = newOwnerMaster;
             if (newOwnerMaster) MinionGroup.Join(this, newOwnerMaster.netId);
+            if (newOwnerMaster && newOwnerMaster.playerCharacterMasterController) DontDestroyOnLoad(gameObject); // a player's minions follow them to the next stage
         }
         void OnDestroy() => MinionGroup.Leave(this);
     }

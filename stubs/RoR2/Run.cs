@@ -78,6 +78,8 @@ namespace RoR2
             if (Stage.instance) Stage.instance.Complete();
             run.isGameOverServer = true;
             onRunDestroyGlobal?.Invoke(run);
+            foreach (var m in CharacterMaster.readOnlyInstancesList.ToArray()) Destroy(m.gameObject); // the next run starts with new players
+            foreach (var u in NetworkUser.readOnlyInstancesList) u.master = null;
             instance = null;
             Destroy(run.gameObject);
         }

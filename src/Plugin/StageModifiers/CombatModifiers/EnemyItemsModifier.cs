@@ -58,7 +58,7 @@ namespace SamplePlugin.StageModifiers.CombatModifiers
             bool isBonus = false;
             if (Run.instance != null && Run.instance.stageRng != null)
             {
-                isBonus = Run.instance.stageRng.nextNormalizedFloat < chanceForExtra;
+                isBonus = Run.instance.stageRng.nextNormalizedFloat < chanceForExtra / 100f;
             }
 
             switch (def.tier)

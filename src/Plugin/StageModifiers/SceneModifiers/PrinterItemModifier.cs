@@ -6,7 +6,7 @@ namespace SamplePlugin.StageModifiers.SceneModifiers
     public class PrinterItemModifier : StageModifier
     {
         public ItemDef selectedItem;
-        public static InteractableSpawnCard printerSpawnCard;
+        public InteractableSpawnCard printerSpawnCard;
         public PrinterItemModifier(string internalName)
         {
             selectedItem = stringToItemDef(internalName);

@@ -49,7 +49,7 @@ namespace RiskOfRoutes.StageModifiers.OtherModifiers
 
                     if (component && component.inventory)
                     {
-                        component.inventory.GiveItemPermanent(DLC3Content.Items.DroneUpgradeHidden, stack);
+                        component.inventory.GiveItemPermanent(DLC3Content.Items.DroneUpgradeHidden, 1);
                     }
                 }
             }

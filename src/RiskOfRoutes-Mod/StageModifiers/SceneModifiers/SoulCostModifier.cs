@@ -24,14 +24,14 @@ namespace RiskOfRoutes.StageModifiers.SceneModifiers
             {
                 if (player.master && player.master.GetBody())
                 {
-                    player.master.inventory.RemoveItem(ModItemsManager.soulCostCurse);
+                    player.master.inventory.RemoveItem(ModItemsManager.soulCostCurse, player.master.inventory.GetItemCount(ModItemsManager.soulCostCurse));
                 }
             }
         }
 
         public override void OnStart()
         {
-            curseAdd = .03f + ((stack - 1) * Mathf.Max((float)RiskOfRoutes.soulCostStackPercent.Value/100, .25f));
+            curseAdd = .03f + ((stack - 1) * Mathf.Min((float)RiskOfRoutes.soulCostStackPercent.Value/100, .25f));
 
             if (NetworkServer.active && SamplePlugin.StageModifierDirector.instance)
             {
