@@ -3,5 +3,6 @@ Host.Start(System.Array.IndexOf(args, "--cleanesthud") >= 0);
 for (string line; (line = System.Console.ReadLine()) != null;)
 {
     System.Console.WriteLine("> " + line);
-    Host.Line(line);
+    try { Host.Line(line); }
+    catch (System.Exception e) { System.Console.WriteLine($"host: cannot do \"{line}\": {e.Message}"); }
 }
