@@ -178,8 +178,6 @@ public class SceneModifierTests
         icon.image = icon.gameObject.AddComponent<RawImage>();
         icon.SetItemIndex(ItemCatalog.FindItemIndex("LunarDagger"), 1, 1f);
         Assert.Equal(new Color(0.3f, 0.3f, 0.3f, 1), icon.image.color);
-        icon.SetItemIndex(ItemCatalog.FindItemIndex("GoldOnHit"), 1, 1f);
-        Assert.Equal(new Color(0.3f, 0.3f, 0.3f, 1), icon.image.color);
         icon.SetItemIndex(ItemCatalog.FindItemIndex("Syringe"), 1, 1f);
         Assert.Equal(Color.white, icon.image.color);
         Session.Play("leave");

@@ -7,15 +7,18 @@ namespace SamplePlugin.StageModifiers.BossRewardModifiers
 {
     public class BossRedItemModifier : StageModifier
     {
+        protected virtual string rewardName => "red";
+        protected virtual List<PickupIndex> rewardDropList => Run.instance.availableTier3DropList;
+
         public override void OnEnd()
         {
-            RiskOfRoutes.Log.Info("BossRedItem on end");
+            RiskOfRoutes.Log.Info(GetType().Name + " on end");
             TeleporterInteraction.onTeleporterChargedGlobal -= TeleporterInteraction_onTeleporterChargedGlobal;
         }
 
         public override void OnStart()
         {
-            RiskOfRoutes.Log.Info("BossRedItem on start");
+            RiskOfRoutes.Log.Info(GetType().Name + " on start");
             TeleporterInteraction.onTeleporterChargedGlobal += TeleporterInteraction_onTeleporterChargedGlobal;
         }
 
@@ -23,10 +26,10 @@ namespace SamplePlugin.StageModifiers.BossRewardModifiers
         {
             if (!NetworkServer.active) return;
 
-            List<PickupIndex> redItems = Run.instance.availableTier3DropList;
-            if (redItems.Count == 0)
+            List<PickupIndex> rewardItems = rewardDropList;
+            if (rewardItems.Count == 0)
             {
-                RiskOfRoutes.Log.Error("No red items available for the boss reward");
+                RiskOfRoutes.Log.Error($"No {rewardName} items available for the boss reward");
                 return;
             }
 
@@ -34,11 +37,11 @@ namespace SamplePlugin.StageModifiers.BossRewardModifiers
             int count = Mathf.Max(1, Run.instance.participatingPlayerCount);
             for (int i = 0; i < count; i++)
             {
-                var pickupIndex = Run.instance.stageRng.NextElementUniform(redItems);
+                var pickupIndex = Run.instance.stageRng.NextElementUniform(rewardItems);
                 Vector3 velocity = Quaternion.AngleAxis(360f / count * i, Vector3.up) * (Vector3.up * 40f + Vector3.forward * 5f);
                 PickupDropletController.CreatePickupDroplet(pickupIndex, teleporter.transform.position + Vector3.up * 6f, velocity);
             }
-            RiskOfRoutes.Log.Info($"BossRedItem: teleporter boss dropped {count} red items");
+            RiskOfRoutes.Log.Info($"{GetType().Name}: teleporter boss dropped {count} {rewardName} items");
         }
     }
 }

@@ -1,44 +1,12 @@
 using RoR2;
 using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Networking;
 
 namespace SamplePlugin.StageModifiers.BossRewardModifiers
 {
-    public class BossYellowItemModifier : StageModifier
+    // The boss reward of BossRedItemModifier, with a yellow (boss) item
+    public class BossYellowItemModifier : BossRedItemModifier
     {
-        public override void OnEnd()
-        {
-            RiskOfRoutes.Log.Info("BossYellowItem on end");
-            TeleporterInteraction.onTeleporterChargedGlobal -= TeleporterInteraction_onTeleporterChargedGlobal;
-        }
-
-        public override void OnStart()
-        {
-            RiskOfRoutes.Log.Info("BossYellowItem on start");
-            TeleporterInteraction.onTeleporterChargedGlobal += TeleporterInteraction_onTeleporterChargedGlobal;
-        }
-
-        private void TeleporterInteraction_onTeleporterChargedGlobal(TeleporterInteraction teleporter)
-        {
-            if (!NetworkServer.active) return;
-
-            List<PickupIndex> yellowItems = Run.instance.availableBossDropList;
-            if (yellowItems.Count == 0)
-            {
-                RiskOfRoutes.Log.Error("No yellow items available for the boss reward");
-                return;
-            }
-
-            // One reward per player, spread around the teleporter like the boss drops
-            int count = Mathf.Max(1, Run.instance.participatingPlayerCount);
-            for (int i = 0; i < count; i++)
-            {
-                var pickupIndex = Run.instance.stageRng.NextElementUniform(yellowItems);
-                Vector3 velocity = Quaternion.AngleAxis(360f / count * i, Vector3.up) * (Vector3.up * 40f + Vector3.forward * 5f);
-                PickupDropletController.CreatePickupDroplet(pickupIndex, teleporter.transform.position + Vector3.up * 6f, velocity);
-            }
-            RiskOfRoutes.Log.Info($"BossYellowItem: teleporter boss dropped {count} yellow items");
-        }
+        protected override string rewardName => "yellow";
+        protected override List<PickupIndex> rewardDropList => Run.instance.availableBossDropList;
     }
 }

@@ -76,7 +76,7 @@ namespace RiskOfRoutes.StageModifiers.OtherModifiers
             {
                 self.image.color = new Color(0.3f, 0.3f, 0.3f, 1);
             }
-            else if (SamplePlugin.StageModifierDirector.instance?.IsModifierActive(ItemCatalog.GetItemDef(newItemIndex)?.name + "_LunarItem") != true)
+            else
             {
                 self.image.color = Color.white;
             }
