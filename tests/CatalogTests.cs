@@ -12,24 +12,14 @@ using Plugin = RiskOfRoutes.RiskOfRoutes;
 // Jobs 2 (modifier catalog) and 3 (run start), and the catalog rules they rest on.
 public class CatalogTests
 {
-    // Runs mod code outside a host line and returns what it logged.
-    internal static string Capture(Action action)
-    {
-        var output = new StringWriter();
-        var previous = Console.Out;
-        Console.SetOut(output);
-        try { action(); } finally { Console.SetOut(previous); }
-        return output.ToString();
-    }
-
     // The onLoad handler that reads the ban lists from the config, as RoR2Application.onLoad runs it.
-    static string PopulateLists() => Capture(() => typeof(Plugin).GetMethod("PopulateLists", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+    static string PopulateLists() => Session.Capture(() => typeof(Plugin).GetMethod("PopulateLists", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
         .Invoke(Host.pluginObject.GetComponent<Plugin>(), null));
 
     static HashSet<string> Picks(HashSet<string> banned, ModifierTier tier, List<string> pool, int n = 200)
     {
         var picks = new HashSet<string>();
-        Capture(() => { for (int i = 0; i < n; i++) picks.Add(StageModifierCatalog.SelectModifier(banned, RoutePortalType.Combat, tier, pool)?.name ?? "null"); });
+        Session.Capture(() => { for (int i = 0; i < n; i++) picks.Add(StageModifierCatalog.SelectModifier(banned, RoutePortalType.Combat, tier, pool)?.name ?? "null"); });
         return picks;
     }
 
@@ -144,10 +134,10 @@ public class CatalogTests
         Assert.Equal(new[] { "DroneBossGreen", "MoreElites" }, Picks(none, ModifierTier.Tier1, pool).OrderBy(s => s));
         Assert.Contains("SoulCost", Picks(none, ModifierTier.Tier3, pool));
         // error paths: unknown name skipped, nothing left, empty pool
-        var log = Capture(() => Assert.Null(StageModifierCatalog.SelectModifier(none, RoutePortalType.Rare, ModifierTier.Tier1, new List<string> { "NoSuchModifier" })));
+        var log = Session.Capture(() => Assert.Null(StageModifierCatalog.SelectModifier(none, RoutePortalType.Rare, ModifierTier.Tier1, new List<string> { "NoSuchModifier" })));
         Assert.Contains("SelectModifier: Returning null for name NoSuchModifier", log);
         Assert.Contains("Selection is empty", log);
-        log = Capture(() => Assert.Null(StageModifierCatalog.SelectModifier(none, RoutePortalType.Rare, ModifierTier.Tier1, new List<string>())));
+        log = Session.Capture(() => Assert.Null(StageModifierCatalog.SelectModifier(none, RoutePortalType.Rare, ModifierTier.Tier1, new List<string>())));
         Assert.Contains("Couldnt get pool for portal type - Rare", log);
         // isAvailable: the yellow printer needs a player holding a boss item
         var printer = new List<string> { "YellowPrinter" };
@@ -191,7 +181,7 @@ public class CatalogTests
     public void UnknownModifierNamesGiveNullWithALogLine()
     {
         Session.Play("run 3");
-        var log = Capture(() =>
+        var log = Session.Capture(() =>
         {
             Assert.Null(StageModifierCatalog.FindModifier("NoSuchModifier"));
             Assert.Null(StageModifierCatalog.StageModifierFromDef("NoSuchModifier"));

@@ -15,12 +15,7 @@ public class CommandTests
     static StageModifierDirector D => StageModifierDirector.instance;
     static CharacterMaster Player => PlayerCharacterMasterController.instances.First().master;
     // the console word `charge` is taken by the host, so type it to the console directly
-    static string CaptureSubmit(string line)
-    {
-        var w = new System.IO.StringWriter(); var prev = System.Console.Out; System.Console.SetOut(w);
-        try { RoR2.Console.instance.SubmitCmd(NetworkUser.readOnlyInstancesList.First(), line); } finally { System.Console.SetOut(prev); }
-        return w.ToString();
-    }
+    static string CaptureSubmit(string line) => Session.Capture(() => RoR2.Console.instance.SubmitCmd(NetworkUser.readOnlyInstancesList.First(), line));
 
     [Fact]
     public void ConsoleCommandsPrintTheDirectorsState()

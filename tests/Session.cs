@@ -10,16 +10,19 @@ public static class Session
     static bool started;
     public static string startLog;
 
-    public static string Play(params string[] lines)
+    public static string Play(params string[] lines) => Capture(() =>
+    {
+        if (!started) { started = true; startLog = Capture(() => Host.Start(false)); }
+        foreach (var line in lines) Host.Line(line);
+    });
+
+    // Runs mod code outside a host line and returns what it logged.
+    public static string Capture(Action action)
     {
         var output = new StringWriter();
         var previous = Console.Out;
         Console.SetOut(output);
-        try
-        {
-            if (!started) { started = true; Host.Start(false); startLog = output.ToString(); }
-            foreach (var line in lines) Host.Line(line);
-        }
+        try { action(); }
         finally { Console.SetOut(previous); }
         return output.ToString();
     }
