@@ -53,12 +53,3 @@ namespace R2API
     }
 }
 
-namespace R2API.ContentManagement
-{
-    public static partial class R2APIContentManager { }
-}
-
-namespace R2API.Networking.Interfaces
-{
-    public partial interface INetMessage { }
-}

@@ -20,7 +20,6 @@ namespace RoR2
     {
         static readonly List<ArtifactDef> defs = new List<ArtifactDef>();
         public static ArtifactDef[] artifactDefs = Array.Empty<ArtifactDef>();
-        public static ArtifactDef GetArtifactDef(ArtifactIndex i) => i >= 0 && (int)i < defs.Count ? defs[(int)i] : null;
         public static ArtifactDef FindArtifactDef(string name) => defs.Find(d => d.cachedName == name);
 
         // Stand-in only: adds a def (game data or ContentAddition.AddArtifactDef).

@@ -79,7 +79,6 @@ namespace RoR2
     public partial class CharacterBody : NetworkBehaviour
     {
         public CharacterMaster master;
-        public bool isFlying;
         public Texture portraitIcon;
         public float baseMaxHealth = 110f, maxHealth = 110f, cursePenalty = 1f;
         public Inventory inventory => master ? master.inventory : GetComponent<Inventory>();
@@ -164,7 +163,6 @@ namespace RoR2
     {
         public NetworkUser currentNetworkUser;
         public Rewired.Player inputPlayer = new Rewired.Player();
-        public CharacterMaster cachedMaster => currentNetworkUser ? currentNetworkUser.master : null;
         public CharacterBody cachedBody => currentNetworkUser ? currentNetworkUser.GetCurrentBody() : null;
     }
 
@@ -182,7 +180,6 @@ namespace RoR2
             public readonly NetworkInstanceId ownerId;
             readonly List<MinionOwnership> list = new List<MinionOwnership>();
             public MinionOwnership[] members => list.ToArray();
-            public int memberCount => list.Count;
             MinionGroup(NetworkInstanceId ownerId) { this.ownerId = ownerId; }
             public static MinionGroup FindGroup(NetworkInstanceId ownerId) => groups.Find(g => g.ownerId == ownerId);
             internal static void Join(MinionOwnership m, NetworkInstanceId ownerId)

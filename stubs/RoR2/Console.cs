@@ -25,8 +25,6 @@ namespace RoR2
         public int Count => userArgs.Count;
         public string this[int i] => userArgs[i];
         public CharacterMaster senderMaster => sender ? sender.master : null;
-        public string GetArgString(int i) => i < Count ? userArgs[i] : throw new ArgumentException($"Argument {i} is missing.");
-        public int GetArgInt(int i) => TryGetArgInt(i) ?? throw new ArgumentException($"Argument {i} is not an integer.");
         public int? TryGetArgInt(int i) => i < Count && int.TryParse(userArgs[i], out var v) ? v : (int?)null;
     }
 

@@ -34,7 +34,6 @@ namespace RoR2
     {
         static readonly List<EquipmentDef> defs = new List<EquipmentDef>();
         public static EquipmentDef[] equipmentDefs = Array.Empty<EquipmentDef>();
-        public static int equipmentCount => defs.Count;
         public static EquipmentDef GetEquipmentDef(EquipmentIndex i) => i >= 0 && (int)i < defs.Count ? defs[(int)i] : null;
         public static EquipmentIndex FindEquipmentIndex(string name) => defs.Find(d => d.name == name)?.equipmentIndex ?? EquipmentIndex.None;
         // Stand-in only: adds a def from the game content data.
@@ -52,7 +51,6 @@ namespace RoR2
     {
         static readonly List<EliteDef> defs = new List<EliteDef>();
         public static EliteDef[] eliteDefs = Array.Empty<EliteDef>();
-        public static EliteDef GetEliteDef(EliteIndex i) => i >= 0 && (int)i < defs.Count ? defs[(int)i] : null;
         // Stand-in only: adds a def from the game content data.
         public static EliteIndex Register(EliteDef def)
         {

@@ -27,7 +27,6 @@ namespace RoR2
     {
         [Serializable] public struct SceneEntry { public SceneDef sceneDef; public float weight; }
         public SceneEntry[] _sceneEntries = Array.Empty<SceneEntry>();
-        public SceneEntry[] sceneEntries => _sceneEntries;
         public void AddToWeightedSelection(WeightedSelection<SceneDef> dest, Func<SceneDef, bool> canAdd = null)
         {
             foreach (var e in _sceneEntries)

@@ -33,8 +33,6 @@ namespace RoR2
         static ulong SplitMix(ref ulong x) { ulong z = x += 0x9E3779B97F4A7C15UL; z = (z ^ (z >> 30)) * 0xBF58476D1CE4E5B9UL; z = (z ^ (z >> 27)) * 0x94D049BB133111EBUL; return z ^ (z >> 31); }
         static ulong Rotl(ulong x, int k) => (x << k) | (x >> (64 - k));
         public ulong nextUlong { get { ulong a = s0, b = s1, r = a + b; b ^= a; s0 = Rotl(a, 24) ^ b ^ (b << 16); s1 = Rotl(b, 37); return r; } }
-        public uint nextUint => (uint)(nextUlong >> 32);
-        public bool nextBool => (nextUlong >> 63) != 0;
         public float nextNormalizedFloat => (nextUlong >> 40) * (1f / (1 << 24));
         public float RangeFloat(float min, float max) => min + (max - min) * nextNormalizedFloat;
         public int RangeInt(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : minInclusive + (int)(nextUlong % (ulong)(maxExclusive - minInclusive));

@@ -7,11 +7,7 @@ namespace UnityEngine.Networking
     public partial class NetworkBehaviour : MonoBehaviour
     {
         public delegate void CmdDelegate(NetworkBehaviour obj, NetworkReader reader);
-        static readonly Dictionary<int, CmdDelegate> syncListDelegates = new Dictionary<int, CmdDelegate>();
 
-        public bool isServer => NetworkServer.active;
-        public bool isClient => NetworkClient.active;
-        public bool hasAuthority => NetworkServer.active;
         NetworkIdentity identity => GetComponent<NetworkIdentity>();
         public NetworkInstanceId netId => identity ? identity.netId : NetworkInstanceId.Invalid;
         public NetworkConnection connectionToClient => identity ? identity.connectionToClient : null;
@@ -39,13 +35,6 @@ namespace UnityEngine.Networking
         public virtual void OnStartServer() { }
         public virtual void OnStartClient() { }
 
-        protected static void RegisterSyncListDelegate(Type invokeClass, int cmdHash, CmdDelegate func) => syncListDelegates[cmdHash] = func;
-        // Client side of a SyncList message: hands the reader to the list registered under cmdHash.
-        public bool InvokeSyncList(int cmdHash, NetworkReader reader)
-        {
-            if (!syncListDelegates.TryGetValue(cmdHash, out var d)) return false;
-            d(this, reader);
-            return true;
-        }
+        protected static void RegisterSyncListDelegate(Type invokeClass, int cmdHash, CmdDelegate func) { }
     }
 }

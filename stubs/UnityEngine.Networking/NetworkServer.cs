@@ -31,7 +31,6 @@ namespace UnityEngine.Networking
             Object.Destroy(obj);
         }
 
-        public static GameObject FindLocalObject(NetworkInstanceId netId) => objects.TryGetValue(netId, out var id) && id ? id.gameObject : null;
     }
 
     public static partial class NetworkClient
@@ -47,7 +46,6 @@ namespace UnityEngine.Networking
 
     public partial class NetworkConnection
     {
-        public int connectionId;
     }
 
     public partial struct NetworkInstanceId : IEquatable<NetworkInstanceId>
@@ -55,7 +53,6 @@ namespace UnityEngine.Networking
         public NetworkInstanceId(uint value) => Value = value;
         public uint Value { get; }
         public static NetworkInstanceId Invalid => new NetworkInstanceId(uint.MaxValue);
-        public bool IsEmpty() => Value == 0;
         public bool Equals(NetworkInstanceId other) => Value == other.Value;
         public override bool Equals(object obj) => obj is NetworkInstanceId o && Equals(o);
         public override int GetHashCode() => (int)Value;

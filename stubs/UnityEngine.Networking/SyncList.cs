@@ -32,7 +32,6 @@ namespace UnityEngine.Networking
         public void Clear() { m_Objects.Clear(); Sent(Operation.OP_CLEAR, 0); }
         public bool Remove(T item) { int i = m_Objects.IndexOf(item); if (i < 0) return false; m_Objects.RemoveAt(i); Sent(Operation.OP_REMOVE, i); return true; }
         public void RemoveAt(int index) { m_Objects.RemoveAt(index); Sent(Operation.OP_REMOVEAT, index); }
-        public void Dirty(int index) => Sent(Operation.OP_DIRTY, index);
         public bool Contains(T item) => m_Objects.Contains(item);
         public int IndexOf(T item) => m_Objects.IndexOf(item);
         public IEnumerator<T> GetEnumerator() => m_Objects.GetEnumerator();

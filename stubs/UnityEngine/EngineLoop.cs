@@ -71,7 +71,6 @@ namespace UnityEngine
         internal static HashSet<KeyCode> pending = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
         public static void Press(KeyCode key) => pending.Add(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKey(KeyCode key) => down.Contains(key);
     }
 
     public static partial class Debug

@@ -5,7 +5,6 @@ using BepInEx;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using R2API;
-using R2API.ContentManagement;
 using global::RiskOfRoutes.Helpers;
 using System.Linq;
 using static RoR2.ExpansionManagement.ExpansionDef;
