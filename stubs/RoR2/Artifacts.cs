@@ -39,26 +39,26 @@ namespace RoR2
         public delegate void ArtifactStateChangeDelegate(RunArtifactManager runArtifactManager, ArtifactDef artifactDef);
         public static event ArtifactStateChangeDelegate onArtifactEnabledGlobal, onArtifactDisabledGlobal;
         public static RunArtifactManager instance { get; private set; }
-        readonly HashSet<ArtifactDef> enabled = new HashSet<ArtifactDef>();
+        readonly HashSet<ArtifactDef> enabledArtifacts = new HashSet<ArtifactDef>();
 
         public static IEnumerable<ArtifactDef> enabledArtifactsEnumerable
         {
             get
             {
                 if (!instance) yield break;
-                foreach (var d in ArtifactCatalog.artifactDefs) if (instance.enabled.Contains(d)) yield return d;
+                foreach (var d in ArtifactCatalog.artifactDefs) if (instance.enabledArtifacts.Contains(d)) yield return d;
             }
         }
 
         void OnEnable() { instance = this; }
         void OnDisable() { if (instance == this) instance = null; }
 
-        public bool IsArtifactEnabled(ArtifactDef artifactDef) => artifactDef && enabled.Contains(artifactDef);
+        public bool IsArtifactEnabled(ArtifactDef artifactDef) => artifactDef && enabledArtifacts.Contains(artifactDef);
         public void SetArtifactEnabled(ArtifactDef artifactDef, bool newEnabled)
         {
-            if (!artifactDef || enabled.Contains(artifactDef) == newEnabled) return;
-            if (newEnabled) { enabled.Add(artifactDef); onArtifactEnabledGlobal?.Invoke(this, artifactDef); }
-            else { enabled.Remove(artifactDef); onArtifactDisabledGlobal?.Invoke(this, artifactDef); }
+            if (!artifactDef || enabledArtifacts.Contains(artifactDef) == newEnabled) return;
+            if (newEnabled) { enabledArtifacts.Add(artifactDef); onArtifactEnabledGlobal?.Invoke(this, artifactDef); }
+            else { enabledArtifacts.Remove(artifactDef); onArtifactDisabledGlobal?.Invoke(this, artifactDef); }
         }
     }
 }
