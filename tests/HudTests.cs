@@ -52,6 +52,7 @@ public class HudTests
 
         // modifiers of the next stage beside the artifact display (enemy items and artifacts excluded), stacks written
         Session.Play("enter 0", "hud", "frame");
+        Assert.Same(Object.FindObjectOfType<HUD>().mainContainer.transform, ModUIManager.routeMapPanel.transform.parent);
         var driver = Object.FindObjectOfType<CurrentRunArtifactDisplayDataDriver>();
         var container = driver.artifactDisplayPanelController.iconContainer;
         Assert.True(driver.artifactDisplayPanelController.panelObject.activeSelf);
@@ -67,6 +68,7 @@ public class HudTests
         Assert.NotNull(map);
         var nodes = Nodes(map.gameObject);
         Assert.Equal(2, Enumerable.Range(0, nodes.childCount).Count(i => Same(nodes.GetChild(i).GetComponent<Image>().color, Visited)));
+        Assert.Equal("0", map.GetComponent<RouteMapUI>().labelVertical.GetComponent<TMP_Text>().text);
     }
 
     [Fact]

@@ -47,6 +47,8 @@ namespace UnityEngine
                 components[0] = transform = rt;
                 return rt;
             }
+            // Unity allows one Graphic per GameObject.
+            if (typeof(UI.Graphic).IsAssignableFrom(type) && GetComponent(typeof(UI.Graphic)) is Component g) { Debug.LogError($"Can't add component '{type.Name}' to {name} because it conflicts with the existing '{g.GetType().Name}' derived component!"); return null; }
             var c = CreateComponent(type);
             EngineLoop.Refresh(this);
             return c;

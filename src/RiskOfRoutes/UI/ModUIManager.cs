@@ -152,6 +152,22 @@ namespace RiskOfRoutes.UI
 
             var ui = map.GetComponent<RouteMapUI>();
 
+            // Add TooltipProvider
+            ui.barImageHorizontal.gameObject.AddComponent<TooltipProvider>();
+            ui.barImageVertical.gameObject.AddComponent<TooltipProvider>();
+
+            var labels = new GameObject[] { ui.labelHorizontal, ui.labelVertical };
+            foreach (var label in labels)
+            {
+                if (label == null)
+                {
+                    Log.Error("SetupRouteMapPanel: No label found");
+                    return; // This is shit
+                }
+
+                label.gameObject.AddComponent<TooltipProvider>();
+            }
+
             if (StageModifierDirector.instance != null)
             {
                 
@@ -170,21 +186,6 @@ namespace RiskOfRoutes.UI
             tint.material = new Material(blurShader);
             tint.color = new Color(0, 0, 0, 0.7f);
 
-            // Add TooltipProvider
-            ui.barImageHorizontal.gameObject.AddComponent<TooltipProvider>();
-            ui.barImageVertical.gameObject.AddComponent<TooltipProvider>();
-
-            var labels = new GameObject[] { ui.labelHorizontal, ui.labelVertical };
-            foreach (var label in labels)
-            {
-                if (label == null)
-                {
-                    Log.Error("SetupRouteMapPanel: No label found");
-                    return; // This is shit
-                }
-
-                label.gameObject.AddComponent<TooltipProvider>();
-            }
             map.SetActive(true);
 
 
@@ -347,13 +348,15 @@ namespace RiskOfRoutes.UI
                 Log.Error("What?");
             }
 
-            var tint = origPortalPanel.AddComponent<LeTai.Asset.TranslucentImage.TranslucentImage>();
+            routePortalPanel = GameObject.Instantiate(origPortalPanel);
+
+            var tint = routePortalPanel.AddComponent<LeTai.Asset.TranslucentImage.TranslucentImage>();
     
             var blurShader = Shader.Find("UI/TranslucentImage");
             tint.material = new Material(blurShader);
             tint.color = new Color(0, 0, 0, 0.7f);
 
-            var textMeshProGUI = origPortalPanel.GetComponentInChildren<TextMeshProUGUI>(); //use first placeholder
+            var textMeshProGUI = routePortalPanel.GetComponentInChildren<TextMeshProUGUI>(); //use first placeholder
 
             if (textMeshProGUI == null)
             {
@@ -364,8 +367,6 @@ namespace RiskOfRoutes.UI
 
             textMeshProGUI.text = "Placeholder";
             textMeshProGUI.font = AssetManager.bomb;
-
-            routePortalPanel = GameObject.Instantiate(origPortalPanel);
         }
         private static void SetupRouteMapPanel()
         {
