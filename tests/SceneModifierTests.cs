@@ -136,15 +136,10 @@ public class SceneModifierTests
     [Fact]
     public void MountainGivesTheTeleporterItsStacksWhenTheStageBeginsUntilItEnds()
     {
-        // The modifier listens to Stage.onServerStageBegin from OnStart (the director's pre-populate) to OnEnd.
-        static Delegate[] Listeners() => ((Delegate)typeof(Stage).GetField("onServerStageBegin", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.GetInvocationList() ?? new Delegate[0];
         Apply("Mountain=3");
-        var listener = Listeners().Single(d => d.Target is RiskOfRoutes.StageModifiers.OtherModifiers.SaveMountainEffectModifier);
-        Assert.Equal(0, TeleporterInteraction.instance.shrineBonusStacks);
-        listener.DynamicInvoke(Stage.instance);
         Assert.Equal(3, TeleporterInteraction.instance.shrineBonusStacks);
-        Session.Play("leave");
-        Assert.DoesNotContain(Listeners(), d => d.Target is RiskOfRoutes.StageModifiers.OtherModifiers.SaveMountainEffectModifier);
+        Session.Play("leave", "stage foggyswamp");
+        Assert.Equal(0, TeleporterInteraction.instance.shrineBonusStacks);
     }
 
     [Fact]
@@ -198,8 +193,8 @@ public class SceneModifierTests
     public void TeleporterHologramsShowTheBossRewardIconsInTheirColours()
     {
         static Material Tint(string icon) => TeleporterInteraction.instance.transform.Find($"TeleporterBaseMesh/HologramPivot/ShrineBossIndicator/{icon}/{icon}_Visual").GetComponent<MeshRenderer>().material;
-        static bool Shown(string icon) => TeleporterInteraction.instance.transform.Find($"TeleporterBaseMesh/HologramPivot/ShrineBossIndicator/{icon}").gameObject.activeSelf;
-        Apply("Aurelionite=1,DroneBossRed=1,BossYellowItem=1");
+        static bool Shown(string icon) => TeleporterInteraction.instance.transform.Find($"TeleporterBaseMesh/HologramPivot/ShrineBossIndicator/{icon}").gameObject.activeInHierarchy;
+        Apply("Aurelionite=1,DroneBossRed=1,BossYellowItem=1,Mountain=1");
         var holo = TeleporterInteraction.instance.GetComponent<ModifierHologramController>();
         Assert.True(Shown("Hologram_Aurelionite") && Shown("Hologram_Drone") && Shown("Hologram_Reward"));
         Assert.Equal((holo.aurelionite, holo.legendary, holo.boss), (Tint("Hologram_Aurelionite").GetColor("_TintColor"), Tint("Hologram_Drone").GetColor("_TintColor"), Tint("Hologram_Reward").GetColor("_TintColor")));
@@ -207,6 +202,8 @@ public class SceneModifierTests
         WithConfig(Mod.hologramsAreColored, false, () =>
             Assert.All(new[] { "Hologram_Aurelionite", "Hologram_Drone", "Hologram_Reward" }, i => Assert.Equal(holo.mountain, Tint(i).GetColor("_TintColor"))));
         Assert.Equal(holo.legendary, Tint("Hologram_Drone").GetColor("_TintColor"));
+        Session.Play("charge");
+        Assert.False(Shown("Hologram_Reward"));
 
         Apply("DroneBossGreen=1,BossRedItem=1");
         holo = TeleporterInteraction.instance.GetComponent<ModifierHologramController>();

@@ -15,7 +15,7 @@ namespace RoR2
         public float entryTime;
         public bool completed;
 
-        // Host: loads the scene, builds its content (scene data, players' bodies, directors), raises the stage events and populates it.
+        // Host: loads the scene, builds its content (scene data, directors) and populates it, then spawns the players' bodies and raises the stage events.
         public static Stage Begin(SceneDef scene)
         {
             if (instance && !instance.completed) instance.Complete();
@@ -38,13 +38,13 @@ namespace RoR2
                 var root = Instantiate(layout);
                 foreach (var id in root.GetComponentsInChildren<NetworkIdentity>(true)) if (id) NetworkServer.Spawn(id.gameObject);
             }
+            var director = new GameObject("Director", typeof(NetworkIdentity), typeof(DirectorCore), typeof(ClassicStageInfo), typeof(SceneDirector), typeof(CombatDirector), typeof(CombatDirector));
+            NetworkServer.Spawn(director);
+            director.GetComponent<SceneDirector>().PopulateSceneServer();
             foreach (var pc in PlayerCharacterMasterController.instances)
                 if (pc.master && !pc.master.IsDeadAndOutOfLivesServer()) pc.master.SpawnBody(Vector3.zero, Quaternion.identity);
             onStageStartGlobal?.Invoke(stage);
             if (NetworkServer.active) onServerStageBegin?.Invoke(stage);
-            var director = new GameObject("Director", typeof(NetworkIdentity), typeof(DirectorCore), typeof(ClassicStageInfo), typeof(SceneDirector), typeof(CombatDirector), typeof(CombatDirector));
-            NetworkServer.Spawn(director);
-            director.GetComponent<SceneDirector>().PopulateSceneServer();
             return stage;
         }
 
@@ -120,6 +120,7 @@ namespace RoR2
         public HoldoutZoneController holdoutZoneController;
         public BossGroup bossGroup;
         public int shrineBonusStacks;
+        GameObject bossShrineIndicator;
         public bool isCharged => activationState == ActivationState.Charged;
         public float chargeFraction => holdoutZoneController ? holdoutZoneController.charge : 0f;
 
@@ -134,6 +135,9 @@ namespace RoR2
         void OnDisable() { if (instance == this) instance = null; }
         // Without a fixed destination (the primordial teleporter's is the moon) the exit shows the run's next stage.
         void Start() { if (sceneExitController && !sceneExitController.destinationScene && Run.instance) sceneExitController.destinationScene = Run.instance.nextStageScene; }
+
+        // The boss shrine indicator shows while the teleporter has shrine stacks and is not charged.
+        void Update() { if (bossShrineIndicator) bossShrineIndicator.SetActive(shrineBonusStacks > 0 && activationState < ActivationState.Charged); }
 
         public Interactability GetInteractability(Interactor activator) => activationState == ActivationState.Idle || activationState == ActivationState.Charged ? Interactability.Available : Interactability.Disabled;
         public void AddShrineStack() => shrineBonusStacks++;
