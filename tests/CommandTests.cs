@@ -20,7 +20,12 @@ public class CommandTests
     [Fact]
     public void ConsoleCommandsPrintTheDirectorsState()
     {
-        Session.Play("run 31 artifacts Sacrifice", "stage golemplains", "charge", "frame", "enter 1");
+        Session.Play("run 31 artifacts Sacrifice", "stage golemplains", "charge", "frame");
+        Session.Capture(() => Player.GetBody().GetComponent<Interactor>().AttemptInteraction(Host.Portals()[1])); // entered, not yet teleported out
+        var reserved = Session.Play("reservedModifiers");
+        Assert.NotEmpty(D.reservedModifiers);
+        Assert.All(D.reservedModifiers, m => Assert.Contains($"{m.name}:{m.stack}\n", reserved));
+        Session.Play("frame");
         var banned = Session.Play("bannedRun");
         Assert.NotEmpty(D.bannedModifiersRun);
         Assert.All(D.bannedModifiersRun, n => Assert.Contains("\t" + n + "\n", banned));
@@ -36,6 +41,13 @@ public class CommandTests
         var next = Session.Play("nextStages");
         Assert.All(SceneHelper.GetNextStagesScenesList().choices, c => Assert.Contains($"\t{c.value.cachedName}:weight", next));
         Assert.Contains("Is it? False", Session.Play("enabledMods"));
+        var pool = Session.Play("enemyPool");
+        Assert.NotEmpty(StageModifierCatalog.enemyItemPool);
+        Assert.All(StageModifierCatalog.enemyItemPool, n => Assert.Contains("\t" + n + "\n", pool));
+        Mod.bannedModifierDefs.Add("MoreElites");
+        var configBanned = Session.Play("configBanned");
+        Mod.bannedModifierDefs.Remove("MoreElites");
+        Assert.Contains("MoreElites", configBanned);
 
         Assert.Contains("requested the map", Session.Play("request_map"));
         Assert.Contains("UpdateRouteMap", Session.Play("frame"));
@@ -77,6 +89,9 @@ public class CommandTests
             CaptureSubmit("charge");
             Assert.Equal(0.99f, TeleporterInteraction.instance.holdoutZoneController.charge);
             Assert.False(boss);   // killed: the body is gone
+            var general = StageModifierCatalog.AllGeneralDefs.Count;
+            Session.Play("reinit");
+            Assert.Equal(general, StageModifierCatalog.AllGeneralDefs.Count);
         }
         finally { Mod.allowDebug.Value = false; }
     }

@@ -47,6 +47,8 @@ public class SettingsTests
             var popout = Open("Toggle Stage Modifiers");
             Assert.Equal("Stage Modifiers", popout.title.token);
             var choices = Choices(popout);
+            Assert.Same(popout, Open("Toggle Stage Modifiers")); // the second press reuses it, listing each def once
+            Assert.Equal(choices.Count, Choices(popout).Count);
             Assert.Equal(StageModifierCatalog.AllGeneralDefs.Select(d => d.name).Distinct().OrderBy(n => n), choices.Select(c => c.defName).Distinct().OrderBy(n => n));
             var elites = choices.First(c => c.defName == "MoreElites");
             var flying = choices.First(c => c.defName == "OnlyFlying");
@@ -121,6 +123,31 @@ public class SettingsTests
             Plugin.bannedArtifactConfig.Value = config;
             Plugin.bannedArtifactDefs.Clear();
             Plugin.bannedArtifactDefs.UnionWith(bans);
+        }
+    }
+
+    [Fact]
+    public void EnemyItemPopoutDefaultRestoresTheShippedBans()
+    {
+        Session.Play();
+        var config = Plugin.bannedEnemyConfig.Value;
+        var bans = new HashSet<string>(Plugin.bannedEnemyItems);
+        try
+        {
+            var shipped = ((string)Plugin.bannedEnemyConfig.DefaultValue).Split(", ").OrderBy(n => n);
+            var popout = Open("Toggle Red Enemy Items");
+            Press(popout.noneButton);
+            Press(popout.defaultButton); // the red ones back to their shipped bans, the other tiers' bans kept
+            Assert.Equal(shipped, Plugin.bannedEnemyConfig.Value.Split(", ").OrderBy(n => n));
+            Session.Play("run 3");
+            Assert.Equal(shipped.Select(n => n + "_EnemyItem"), StageModifierDirector.instance.bannedModifiersRun.Where(n => n.EndsWith("_EnemyItem")).OrderBy(n => n));
+        }
+        finally
+        {
+            Close();
+            Plugin.bannedEnemyConfig.Value = config;
+            Plugin.bannedEnemyItems.Clear();
+            Plugin.bannedEnemyItems.UnionWith(bans);
         }
     }
 

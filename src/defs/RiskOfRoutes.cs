@@ -412,6 +412,7 @@ namespace RiskOfRoutes
                 Log.Info("Creatring for the first time - " + type);
 
                 globalPopout = GameObject.Instantiate<GameObject>(AssetManager.CreatePopoutPrefab(), canvasObject.transform, false);
+                globalPopout.name = type;
                 globalPopout.SetActive(true);
             }
             else
@@ -443,6 +444,7 @@ namespace RiskOfRoutes
                 banList = bannedPrinterItems;
                 configString = bannedPrinterConfig;
                 controller.cycleOption = PopoutCycleOption.Default;
+                controller.defaultBanList = StageModifierCatalog.printerDefaultBanList;
             }
 
             if (type == "greenPrinterItems")
@@ -454,6 +456,7 @@ namespace RiskOfRoutes
                 banList = bannedPrinterItems;
                 configString = bannedPrinterConfig;
                 controller.cycleOption = PopoutCycleOption.Default;
+                controller.defaultBanList = StageModifierCatalog.printerDefaultBanList;
             }
             if (type == "enemyWhiteItems")
             {
@@ -464,6 +467,7 @@ namespace RiskOfRoutes
                 banList = bannedEnemyItems;
                 configString = bannedEnemyConfig;
                 controller.cycleOption = PopoutCycleOption.Default;
+                controller.defaultBanList = StageModifierCatalog.enemyDefaultBanList;
             }
             if (type == "enemyGreenItems")
             {
@@ -474,6 +478,7 @@ namespace RiskOfRoutes
                 banList = bannedEnemyItems;
                 configString = bannedEnemyConfig;
                 controller.cycleOption = PopoutCycleOption.Default;
+                controller.defaultBanList = StageModifierCatalog.enemyDefaultBanList;
             }
             if (type == "enemyRedItems")
             {
@@ -484,6 +489,7 @@ namespace RiskOfRoutes
                 banList = bannedEnemyItems;
                 configString = bannedEnemyConfig;
                 controller.cycleOption = PopoutCycleOption.Default;
+                controller.defaultBanList = StageModifierCatalog.enemyDefaultBanList;
             }
             if (type == "enemyYellowItems")
             {
@@ -494,6 +500,7 @@ namespace RiskOfRoutes
                 banList = bannedEnemyItems;
                 configString = bannedEnemyConfig;
                 controller.cycleOption = PopoutCycleOption.Default;
+                controller.defaultBanList = StageModifierCatalog.enemyDefaultBanList;
             }
             if (type == "enemyVoidItems")
             {
@@ -504,6 +511,7 @@ namespace RiskOfRoutes
                 banList = bannedEnemyItems;
                 configString = bannedEnemyConfig;
                 controller.cycleOption = PopoutCycleOption.Default;
+                controller.defaultBanList = StageModifierCatalog.enemyDefaultBanList;
             }
             if (type == "enemyBlacklistedItems")
             {
@@ -514,6 +522,7 @@ namespace RiskOfRoutes
                 banList = bannedEnemyItems;
                 configString = bannedEnemyConfig;
                 controller.cycleOption = PopoutCycleOption.Default;
+                controller.defaultBanList = StageModifierCatalog.enemyDefaultBanList;
             }
             if (type == "stageModifiersGeneral")
             {
@@ -593,7 +602,7 @@ namespace RiskOfRoutes
             controller.configString = configString;
             controller.moddedList = moddedList;
             controller.moddedConfig = moddedConfig;
-            controller.Populate();
+            if (existingObject == null) controller.Populate();
         }
 
         private static void AddToStats(On.RoR2.UI.GameEndReportPanelController.orig_SetDisplayData orig, RoR2.UI.GameEndReportPanelController self, RoR2.UI.GameEndReportPanelController.DisplayData newDisplayData)

@@ -112,6 +112,7 @@ namespace RiskOfRoutes.StageModifiers
 
 
             AllDefs.Clear();
+            AllGeneralDefs.Clear();
 
             generalPositivePool.Clear();
             generalNegativePool.Clear();
@@ -354,6 +355,14 @@ namespace RiskOfRoutes.StageModifiers
             foreach (var _kvp in artifactTiers)
             {
                 if (!_kvp.Value.isDefault) artifactDefaultBanList.Add(_kvp.Key);
+            }
+            foreach (var name in ((string)RiskOfRoutes.bannedEnemyConfig.DefaultValue).Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                enemyDefaultBanList.Add(name.Trim());
+            }
+            foreach (var name in ((string)RiskOfRoutes.bannedPrinterConfig.DefaultValue).Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                printerDefaultBanList.Add(name.Trim());
             }
 
         }

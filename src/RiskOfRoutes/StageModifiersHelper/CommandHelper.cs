@@ -206,7 +206,7 @@ namespace RiskOfRoutes.Helpers
         static void CCGetConfigBanned(ConCommandArgs args)
         {
             Log.Info($"Banned in config: ");
-            var toString = RiskOfRoutes.bannedModifierDefs.ToString();
+            var toString = string.Join(", ", RiskOfRoutes.bannedModifierDefs);
             Log.Info($"{toString}");
         }
 
@@ -241,7 +241,7 @@ namespace RiskOfRoutes.Helpers
         static void CCGetAvailableEnemyItems(ConCommandArgs args)
         {
             Log.Info($"Enemy items: ");
-            foreach (var s in StageModifierCatalog.generalNegativePool)
+            foreach (var s in StageModifierCatalog.enemyItemPool)
             {
                 if (s.EndsWith("_EnemyItem"))
                     Log.Info($"\t" + s);
@@ -496,7 +496,7 @@ namespace RiskOfRoutes.Helpers
                     {
                         foreach (var def in list)
                         {
-                            Log.Info(def);
+                            Log.Info($"{def.name}:{def.stack}");
                         }
                     }
                     else

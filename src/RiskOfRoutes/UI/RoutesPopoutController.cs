@@ -49,7 +49,7 @@ namespace RiskOfRoutes.UI
 
                 if (cycleOption == PopoutCycleOption.Default)
                 {
-                    banList.Clear();
+                    banList.ExceptWith(defList.Select(info => info.name));
                     if (defaultBanList != null)
                     {
                         foreach (DefInfo info in defList)
