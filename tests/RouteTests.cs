@@ -159,13 +159,25 @@ public class RouteTests
             Assert.Same(first, destination.routeNode);
             Assert.Equal((int)Run.instance.nextStageScene.sceneDefIndex, destination.destinationSceneIndex);
             Assert.NotEmpty(destination.stageModifiers);
+            EntersWithNodeAndModifiers(green, "lemuriantemple");
 
             Session.Play("stage arena", "frame");
             var exit = Portal("PortalArena");
             Assert.Same(D.currentNode, exit.routeNode);
             Assert.True(exit.isUsingModifiers && !exit.isUsingSceneExit);
             Assert.NotEmpty(exit.stageModifiers);
+            EntersWithNodeAndModifiers(exit, Run.instance.nextStageScene.cachedName);
         });
+    }
+
+    // Entering the portal leads to the scene with its node current and its modifiers applied.
+    static void EntersWithNodeAndModifiers(RoutePortalManager portal, string scene)
+    {
+        var (node, mods) = (portal.routeNode, portal.stageModifiers.ToList());
+        Session.Play($"enter {Host.Portals().IndexOf(portal.gameObject)}");
+        Assert.Equal(scene, Stage.instance.sceneDef.cachedName);
+        Assert.Same(node, D.currentNode);
+        Assert.Equal(mods, D.modifiersSynced.Select(m => $"{m.name}={m.stack}={m.isArtifact}"));
     }
 
     [Fact]

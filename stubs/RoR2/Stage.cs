@@ -65,12 +65,21 @@ namespace RoR2
         public bool useRunNextStageScene;
         public ExitState exitState { get; private set; }
         string destinationSceneName;
-        bool beginOnActivation;
+        bool beginOnActivation, isColossusPortal;
 
         // Prefab data names the destination scene; vanilla portals begin the exit when their interaction is activated.
+        // The green portal leads by the stage's order to the next colossus stage; an exit into the scene it stands in
+        // (a hidden realm's exit) or a portal set to the run's next stage leads to that next stage.
         void Awake()
         {
             if (!destinationScene && !string.IsNullOrEmpty(destinationSceneName)) destinationScene = SceneCatalog.GetSceneDefFromSceneName(destinationSceneName);
+            var order = Stage.instance ? Stage.instance.sceneDef.stageOrder : 0;
+            if (isColossusPortal && order >= 1 && order <= 3) destinationScene = SceneCatalog.GetSceneDefFromSceneName(new[] { "lemuriantemple", "habitat", "meridian" }[order - 1]);
+            if (beginOnActivation && Run.instance && Stage.instance && (useRunNextStageScene || destinationScene == Stage.instance.sceneDef))
+            {
+                useRunNextStageScene = true;
+                destinationScene = Run.instance.nextStageScene;
+            }
             var gi = GetComponent<GenericInteraction>();
             if (beginOnActivation && gi) gi.onActivation.AddListener(_ => Begin());
         }
