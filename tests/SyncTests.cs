@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Sync to clients: the map request, the modifier and route-node SyncLists and the portal SyncVars, read back as a client would.
+// Sync to clients: the map request through its ClientRpc, the director's and the portals' synced members, read back as a client would.
 public class SyncTests
 {
     static StageModifierDirector D => StageModifierDirector.instance;
@@ -14,16 +14,8 @@ public class SyncTests
 
     static object Fields(RouteNodeSync n) => (n.portalType, n.x, n.y, n.frontX, n.frontY, n.leftX, n.leftY, n.rightX, n.rightY, n.bonusX, n.bonusY, n.visited, n.shopVisited, (n.goldshoresVisited, n.voidFieldsVisited));
     static object Fields(RoutePortalManager p) => (p.isUsingModifiers, p.isOval, p.portalType, p.isSeerStation, p.isUsingSceneExit, string.Join(",", p.stageModifiers), p.nodeSync, p.destinationSceneIndex);
-
-    // A SyncList operation message as the server sends it: op, index, item.
-    static NetworkReader Message<T>(SyncList<T> list, SyncList<T>.Operation op, int index, T item)
-    {
-        var w = new NetworkWriter();
-        w.Write((byte)op);
-        w.WritePackedUInt32((uint)index);
-        if (op != SyncList<T>.Operation.OP_REMOVEAT && op != SyncList<T>.Operation.OP_CLEAR) list.SerializeItem(w, item);
-        return new NetworkReader(w.ToArray());
-    }
+    static object Fields(StageModifierDirector d) => (string.Join(",", d.modifiersSynced.Select(m => (m.name, m.stack, m.isArtifact))), d.mapWidth, d.mapHeight, d.isMoonVisited, d.currentNodeSync, d.syncedBaseCurse, d.cursePerStack, d.punishmentTime,
+        d.purifyLunarItemModifier, d.doppelStackTime, d.modifiersCanBeBanned, d.commonDefaultStack, d.uncommonDefaultStack, d.legendaryDefaultStack, d.bossDefaultStack, d.commonExtraRange, d.uncommonExtraRange, d.legendaryExtraRange, d.bossExtraRange, d.chanceForExtra);
 
     static T Client<T>(T host, bool initial, T client = null) where T : NetworkBehaviour
     {
@@ -39,6 +31,8 @@ public class SyncTests
     {
         Session.Play("run 7", "stage golemplains", "charge");
         var state = D.mapState;
+        var visited = D.routeMap.mapGrid.Cast<RouteMap.RouteNode>().Where(n => n != null).ToList();
+        visited[1].shopVisited = visited[2].voidFieldsVisited = visited[3].goldshoresVisited = true;
         Session.Play("request_map", "frame");
         Assert.Equal(state + 1, D.mapState);
         var map = D.routeMap;
@@ -56,26 +50,22 @@ public class SyncTests
     }
 
     [Fact]
-    public void SyncListsAndDirtySyncVarsRoundTrip()
+    public void DirectorAndPortalSyncVarsRoundTrip()
     {
-        Session.Play("run 9", "stage golemplains", "charge", "enter 0");
-        var hostMods = D.modifiersSynced;
-        Assert.NotEmpty(hostMods);
-        var clientMods = new SyncListModifier();
-        var big = new ModifierSync { name = "Mystery", stack = 300, isArtifact = true };
-        foreach (var m in hostMods) clientMods.HandleMsg(Message(hostMods, SyncList<ModifierSync>.Operation.OP_ADD, 0, m));
-        clientMods.HandleMsg(Message(hostMods, SyncList<ModifierSync>.Operation.OP_SET, 0, big));
-        var expected = new[] { big }.Concat(hostMods.Skip(1)).Select(m => (m.name, m.stack, m.isArtifact));
-        Assert.Equal(expected, clientMods.Select(m => (m.name, m.stack, m.isArtifact)));
-        clientMods.HandleMsg(Message(hostMods, SyncList<ModifierSync>.Operation.OP_REMOVEAT, 0, default));
-        Assert.Equal(expected.Skip(1), clientMods.Select(m => (m.name, m.stack, m.isArtifact)));
-
-        var nodes = new SyncListRouteNode();
-        var grid = D.routeMap.mapGrid.Cast<RouteMap.RouteNode>().Select(n => n ?? new RouteMap.RouteNode(-1, -1)).ToList();
-        grid[1].shopVisited = grid[2].voidFieldsVisited = grid[3].goldshoresVisited = true;
-        var sent = grid.Select(n => new RouteNodeSync(n)).ToList();
-        foreach (var n in sent) nodes.HandleMsg(Message(nodes, SyncList<RouteNodeSync>.Operation.OP_ADD, 0, n));
-        Assert.Equal(sent.Select(Fields), nodes.Select(Fields));
+        // The director after a stage: all of it on a new client, then its Network* changes only.
+        Session.Play("run 1919", "stage foggyswamp", "charge", "enter 1");
+        var director = D;
+        Assert.NotEmpty(director.modifiersSynced);
+        var copy = Client(director, true);
+        StageModifierDirector.instance = director;
+        Assert.Equal(Fields(director), Fields(copy));
+        director.ClearAllDirtyBits();
+        director.NetworkcurrentNodeSync = new Vector2(3, 4);
+        director.NetworksyncedBaseCurse = 0.5f;
+        director.NetworkcursePerStack = 2;
+        Client(director, false, copy);
+        Assert.Equal(Fields(director), Fields(copy));
+        Object.Destroy(copy.gameObject);
 
         // A portal's changed SyncVars only: nothing dirty writes nothing; the changed ones reach a client that has the initial state.
         Session.Play("charge");

@@ -1,4 +1,4 @@
-// Stand-in for Unity: UNet NetworkBehaviour on a listen host (SyncVar dirty bits, hook guard, (de)serialise virtuals, start callbacks on Spawn).
+// Stand-in for Unity: UNet NetworkBehaviour on a listen host (SyncVar dirty bits, hook guard, (de)serialise virtuals, start callbacks on Spawn, ClientRpcs to the host's client).
 using System;
 using System.Collections.Generic;
 
@@ -36,5 +36,20 @@ namespace UnityEngine.Networking
         public virtual void OnStartClient() { }
 
         protected static void RegisterSyncListDelegate(Type invokeClass, int cmdHash, CmdDelegate func) { }
+
+        static readonly Dictionary<int, (Type invokeClass, CmdDelegate func)> rpcs = new Dictionary<int, (Type, CmdDelegate)>();
+        protected static void RegisterRpcDelegate(Type invokeClass, int cmdHash, CmdDelegate func) => rpcs[cmdHash] = (invokeClass, func);
+
+        // The host's own client receives the message's bytes: (short)size, (short)msgType, packed rpc hash, netId, arguments.
+        protected void SendRPCInternal(NetworkWriter writer, int channelId, string rpcName)
+        {
+            if (!NetworkClient.active) return;
+            var reader = new NetworkReader(writer.ToArray());
+            reader.ReadInt16();
+            reader.ReadInt16();
+            var rpc = rpcs[(int)reader.ReadPackedUInt32()];
+            if (NetworkServer.objects.TryGetValue(reader.ReadNetworkId(), out var id) && id)
+                rpc.func((NetworkBehaviour)id.GetComponent(rpc.invokeClass), reader);
+        }
     }
 }

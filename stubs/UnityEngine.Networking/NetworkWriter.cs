@@ -11,12 +11,14 @@ namespace UnityEngine.Networking
         public NetworkWriter() => w = new BinaryWriter(stream, Encoding.UTF8);
         public byte[] ToArray() { w.Flush(); return stream.ToArray(); }
         public void Write(byte value) => w.Write(value);
+        public void Write(short value) => w.Write(value);
         public void Write(ushort value) => w.Write(value);
         public void Write(int value) => w.Write(value);
         public void Write(uint value) => w.Write(value);
         public void Write(bool value) => w.Write(value);
         public void Write(float value) => w.Write(value);
         public void Write(Vector2 value) { w.Write(value.x); w.Write(value.y); }
+        public void Write(NetworkInstanceId value) => WritePackedUInt32(value.Value);
         public void Write(string value)
         {
             var bytes = Encoding.UTF8.GetBytes(value ?? "");
@@ -34,12 +36,14 @@ namespace UnityEngine.Networking
         readonly BinaryReader r;
         public NetworkReader(byte[] buffer) => r = new BinaryReader(new MemoryStream(buffer), Encoding.UTF8);
         public byte ReadByte() => r.ReadByte();
+        public short ReadInt16() => r.ReadInt16();
         public ushort ReadUInt16() => r.ReadUInt16();
         public int ReadInt32() => r.ReadInt32();
         public uint ReadUInt32() => r.ReadUInt32();
         public bool ReadBoolean() => r.ReadBoolean();
         public float ReadSingle() => r.ReadSingle();
         public Vector2 ReadVector2() => new Vector2(r.ReadSingle(), r.ReadSingle());
+        public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadPackedUInt32());
         public string ReadString() => Encoding.UTF8.GetString(r.ReadBytes(r.ReadUInt16()));
         public uint ReadPackedUInt32()
         {

@@ -68,6 +68,7 @@ public class StageModifierDirector : NetworkBehaviour
         bannedModifiersRun = new HashSet<string>();
         bannedModifiersStage = new HashSet<string>();
         activePortalInstances = new List<GameObject>();
+        modifiersSynced.InitializeBehaviour(this, kListmodifiersSynced);
         Log.Info("Awake: StageModifierDirector created");
 
         if (!NetworkServer.active)
@@ -448,7 +449,7 @@ public class StageModifierDirector : NetworkBehaviour
         isMoonVisited = routeMap.isMoonVisited;
 
         routeNodesSynced = new List<RouteNodeSync>(flatMap);
-        RpcReceiveFullMap(flatMap, width, height, routeMap.isMoonVisited, stageEnterTime);
+        CallRpcReceiveFullMap(flatMap, width, height, routeMap.isMoonVisited, stageEnterTime);
     }
 
     [ClientRpc]
@@ -466,7 +467,7 @@ public class StageModifierDirector : NetworkBehaviour
     
     private void OnBaseCurseSyncedUpdate(float newValue)
     {
-        syncedBaseCurse = newValue;
+        NetworksyncedBaseCurse = newValue;
         
         foreach (var characterMaster in CharacterMaster.readOnlyInstancesList)
         {
@@ -1199,7 +1200,7 @@ public class StageModifierDirector : NetworkBehaviour
         }
         set
         {
-            base.SetSyncVar<Vector2>(value, ref this.currentNodeSync, 8U);
+            base.SetSyncVar<Vector2>(value, ref this.currentNodeSync, 16U);
         }
     }
 
@@ -1217,7 +1218,7 @@ public class StageModifierDirector : NetworkBehaviour
                 this.OnBaseCurseSyncedUpdate(value);
                 base.syncVarHookGuard = false;
             }
-            base.SetSyncVar<float>(value, ref this.syncedBaseCurse, 16U);
+            base.SetSyncVar<float>(value, ref this.syncedBaseCurse, 32U);
         }
     }
 
@@ -1229,7 +1230,141 @@ public class StageModifierDirector : NetworkBehaviour
         }
         set
         {
-            base.SetSyncVar<int>(value, ref this.cursePerStack, 32U);
+            base.SetSyncVar<int>(value, ref this.cursePerStack, 64U);
         }
+    }
+
+    private static int kListmodifiersSynced;
+    private static int kRpcRpcReceiveFullMap;
+    private static readonly SyncListRouteNode routeNodeItems = new SyncListRouteNode();
+
+    protected static void InvokeSyncListmodifiersSynced(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("SyncList modifiersSynced called on server.");
+            return;
+        }
+        ((StageModifierDirector)obj).modifiersSynced.HandleMsg(reader);
+    }
+
+    protected static void InvokeRpcRpcReceiveFullMap(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcReceiveFullMap called on server.");
+            return;
+        }
+        ((StageModifierDirector)obj).RpcReceiveFullMap(ReadItems(reader, routeNodeItems).ToArray(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean(), reader.ReadSingle());
+    }
+
+    public void CallRpcReceiveFullMap(RouteNodeSync[] map, int width, int height, bool moon, float hostStageEnterTime)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcReceiveFullMap called on client.");
+            return;
+        }
+        NetworkWriter writer = new NetworkWriter();
+        writer.Write((short)0);
+        writer.Write((short)2);
+        writer.WritePackedUInt32((uint)kRpcRpcReceiveFullMap);
+        writer.Write(base.GetComponent<NetworkIdentity>().netId);
+        WriteItems(writer, routeNodeItems, map);
+        writer.WritePackedUInt32((uint)width);
+        writer.WritePackedUInt32((uint)height);
+        writer.Write(moon);
+        writer.Write(hostStageEnterTime);
+        this.SendRPCInternal(writer, 0, "RpcReceiveFullMap");
+    }
+
+    static StageModifierDirector()
+    {
+        StageModifierDirector.kListmodifiersSynced = 1730990879;
+        NetworkBehaviour.RegisterSyncListDelegate(typeof(StageModifierDirector), StageModifierDirector.kListmodifiersSynced, new NetworkBehaviour.CmdDelegate(StageModifierDirector.InvokeSyncListmodifiersSynced));
+        StageModifierDirector.kRpcRpcReceiveFullMap = -468066856;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(StageModifierDirector), StageModifierDirector.kRpcRpcReceiveFullMap, new NetworkBehaviour.CmdDelegate(StageModifierDirector.InvokeRpcRpcReceiveFullMap));
+        NetworkCRC.RegisterBehaviour("StageModifierDirector", 0);
+    }
+
+    // A list as the weaver writes one: a ushort count, then each item through the SyncList's item serialisation.
+    private static void WriteItems<T>(NetworkWriter writer, SyncList<T> serializer, IEnumerable<T> items)
+    {
+        writer.Write((ushort)items.Count());
+        foreach (T item in items)
+            serializer.SerializeItem(writer, item);
+    }
+
+    private static List<T> ReadItems<T>(NetworkReader reader, SyncList<T> serializer)
+    {
+        List<T> items = new List<T>();
+        for (int i = reader.ReadUInt16(); i > 0; i--)
+            items.Add(serializer.DeserializeItem(reader));
+        return items;
+    }
+
+    // All members when initial, otherwise the dirty bits then the dirty members (one bit each, in declaration order).
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        uint dirty = forceAll ? uint.MaxValue : base.syncVarDirtyBits;
+        if (!forceAll)
+            writer.WritePackedUInt32(dirty);
+        if ((dirty & 1U) != 0U) WriteItems(writer, this.modifiersSynced, this.modifiersSynced);
+        if ((dirty & 2U) != 0U) writer.WritePackedUInt32((uint)this.mapWidth);
+        if ((dirty & 4U) != 0U) writer.WritePackedUInt32((uint)this.mapHeight);
+        if ((dirty & 8U) != 0U) writer.Write(this.isMoonVisited);
+        if ((dirty & 16U) != 0U) writer.Write(this.currentNodeSync);
+        if ((dirty & 32U) != 0U) writer.Write(this.syncedBaseCurse);
+        if ((dirty & 64U) != 0U) writer.WritePackedUInt32((uint)this.cursePerStack);
+        if ((dirty & 128U) != 0U) writer.Write(this.punishmentTime);
+        if ((dirty & 256U) != 0U) writer.Write(this.purifyLunarItemModifier);
+        if ((dirty & 512U) != 0U) writer.WritePackedUInt32((uint)this.doppelStackTime);
+        if ((dirty & 1024U) != 0U) writer.Write(this.modifiersCanBeBanned);
+        if ((dirty & 2048U) != 0U) writer.WritePackedUInt32((uint)this.commonDefaultStack);
+        if ((dirty & 4096U) != 0U) writer.WritePackedUInt32((uint)this.uncommonDefaultStack);
+        if ((dirty & 8192U) != 0U) writer.WritePackedUInt32((uint)this.legendaryDefaultStack);
+        if ((dirty & 16384U) != 0U) writer.WritePackedUInt32((uint)this.bossDefaultStack);
+        if ((dirty & 32768U) != 0U) writer.WritePackedUInt32((uint)this.commonExtraRange);
+        if ((dirty & 65536U) != 0U) writer.WritePackedUInt32((uint)this.uncommonExtraRange);
+        if ((dirty & 131072U) != 0U) writer.WritePackedUInt32((uint)this.legendaryExtraRange);
+        if ((dirty & 262144U) != 0U) writer.WritePackedUInt32((uint)this.bossExtraRange);
+        if ((dirty & 524288U) != 0U) writer.WritePackedUInt32((uint)this.chanceForExtra);
+        return dirty != 0U;
+    }
+
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        int num = initialState ? -1 : (int)reader.ReadPackedUInt32();
+        if ((num & 1) != 0)
+        {
+            this.modifiersSynced.Clear();
+            foreach (ModifierSync modifier in ReadItems(reader, this.modifiersSynced))
+                this.modifiersSynced.Add(modifier);
+        }
+        if ((num & 2) != 0) this.mapWidth = (int)reader.ReadPackedUInt32();
+        if ((num & 4) != 0) this.mapHeight = (int)reader.ReadPackedUInt32();
+        if ((num & 8) != 0) this.isMoonVisited = reader.ReadBoolean();
+        if ((num & 16) != 0) this.currentNodeSync = reader.ReadVector2();
+        if ((num & 32) != 0)
+        {
+            if (initialState)
+                this.syncedBaseCurse = reader.ReadSingle();
+            else
+                this.OnBaseCurseSyncedUpdate(reader.ReadSingle());
+        }
+        if ((num & 64) != 0) this.cursePerStack = (int)reader.ReadPackedUInt32();
+        if ((num & 128) != 0) this.punishmentTime = reader.ReadSingle();
+        if ((num & 256) != 0) this.purifyLunarItemModifier = reader.ReadBoolean();
+        if ((num & 512) != 0) this.doppelStackTime = (int)reader.ReadPackedUInt32();
+        if ((num & 1024) != 0) this.modifiersCanBeBanned = reader.ReadBoolean();
+        if ((num & 2048) != 0) this.commonDefaultStack = (int)reader.ReadPackedUInt32();
+        if ((num & 4096) != 0) this.uncommonDefaultStack = (int)reader.ReadPackedUInt32();
+        if ((num & 8192) != 0) this.legendaryDefaultStack = (int)reader.ReadPackedUInt32();
+        if ((num & 16384) != 0) this.bossDefaultStack = (int)reader.ReadPackedUInt32();
+        if ((num & 32768) != 0) this.commonExtraRange = (int)reader.ReadPackedUInt32();
+        if ((num & 65536) != 0) this.uncommonExtraRange = (int)reader.ReadPackedUInt32();
+        if ((num & 131072) != 0) this.legendaryExtraRange = (int)reader.ReadPackedUInt32();
+        if ((num & 262144) != 0) this.bossExtraRange = (int)reader.ReadPackedUInt32();
+        if ((num & 524288) != 0) this.chanceForExtra = (int)reader.ReadPackedUInt32();
     }
 }
