@@ -23,7 +23,7 @@ namespace RiskOfRoutes
 				int stage = SamplePlugin.StageModifierDirector.instance.cursePerStack;
 				if (self == CostTypeCatalog.GetCostTypeDef(CostTypeIndex.Money))
 				{
-					stringBuilder.AppendLine(string.Format("<style=cShrine> + {0}% {1}</style>", 3 + (stage - 1), Language.GetString("SOUL")));
+					stringBuilder.AppendLine(string.Format("<style=cShrine> + {0}% {1}</style>", 3 + (stage - 1) * Mathf.Min(RiskOfRoutes.soulCostStackPercent.Value, 25), Language.GetString("SOUL")));
 				}
 			}
 		}

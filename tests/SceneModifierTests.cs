@@ -236,7 +236,7 @@ public class SceneModifierTests
     {
         static string Price(CostTypeIndex type) { var sb = new StringBuilder(); CostTypeCatalog.GetCostTypeDef(type).BuildCostStringStyled(25, sb, false, true); return sb.ToString(); }
         Apply("SoulCost=3");
-        Assert.Contains("+ 5% Soul", Price(CostTypeIndex.Money));
+        Assert.Contains("+ 7% Soul", Price(CostTypeIndex.Money)); // 3% + 2 stacks x 2%, the health each soul takes
         Assert.DoesNotContain("Soul", Price(CostTypeIndex.LunarItemOrEquipment));
         var body = Player.GetBody();
         foreach (var (percent, taken) in new[] { (2, 0.14f), (10, 0.46f), (60, 0.99f) }) // 2 souls x (3% + 2 stacks x min(percent, 25%)), at most 99%

@@ -168,7 +168,7 @@ public class StageModifierDirector : NetworkBehaviour
     private void Run_onRunDestroyGlobal(Run obj)
     {
         Log.Info($"{nameof(Run_onRunDestroyGlobal)}: Run ended, clearing {activeModifiers.Count} modifiers");
-        foreach (var modifier in activeModifiers)
+        foreach (var modifier in Enumerable.Reverse(activeModifiers))
         {
             if (modifier == null)
             {
@@ -202,6 +202,8 @@ public class StageModifierDirector : NetworkBehaviour
     {
         Log.Info($"{nameof(SceneDirector_onPrePopulateSceneServer)}: Stage started, applying {reservedModifiers.Count} modifiers");
 
+        activePortalInstances.Clear();
+        stageEnterTime = Run.instance.GetRunStopwatch();
         if (reservedModifiers.Count == 0) return;
 
         activeModifiers.Clear();
@@ -233,7 +235,6 @@ public class StageModifierDirector : NetworkBehaviour
             }
         }
 
-        activePortalInstances.Clear();
         reservedModifiers.Clear();
 
         foreach (var modifier in activeModifiers)
@@ -245,14 +246,12 @@ public class StageModifierDirector : NetworkBehaviour
         }
 
         var currentScene = SceneCatalog.GetSceneDefForCurrentScene();
-
-        stageEnterTime = Run.instance.GetRunStopwatch();
     }
 
     private void Stage_onServerStageComplete(Stage obj)
     {
         Log.Info($"Stage completed, clearing {activeModifiers.Count} modifiers");
-        foreach (var modifier in activeModifiers)
+        foreach (var modifier in Enumerable.Reverse(activeModifiers))
         {
             if (modifier == null)
             {
@@ -712,6 +711,9 @@ public class StageModifierDirector : NetworkBehaviour
                             pool);
                     }
 
+                    if (modifier?.name == "EnemyItemModifier")
+                        modifier = StageModifierCatalog.SelectModifier(banned, portalManager.routeNode.portalType, roll, StageModifierCatalog.GetPool(portalManager.routeNode.portalType, true, true));
+
                     if (modifier == null)
                     {
                         Log.Warning($"{nameof(GetNextStageModifiers)}: Couldnt add new negative modifiers");
@@ -917,7 +919,7 @@ public class StageModifierDirector : NetworkBehaviour
             return;
         }
 
-        GameObject portal = Run.instance.stageRng.NextElementUniform(activePortalInstances);
+        GameObject portal = activePortalInstances.Find(p => p.GetComponent<RoutePortalManager>().routeNode == currentNode);
         RoutePortalManager routePortalManager = portal.GetComponent<RoutePortalManager>();
 
         if (routePortalManager == null)

@@ -37,7 +37,7 @@ namespace SamplePlugin.StageModifiers.CombatModifiers
 
             if (characterMaster && characterMaster.teamIndex == TeamIndex.Monster)
             {
-                characterMaster.inventory.AddItemsFrom(StageModifierDirector.instance.monsterTeamInventory);
+                characterMaster.inventory.GiveItemPermanent(selectedItem, StageModifierDirector.instance.monsterTeamInventory.GetItemCountPermanent(selectedItem));
             }
         }
 

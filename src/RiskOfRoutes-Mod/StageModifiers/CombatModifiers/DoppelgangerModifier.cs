@@ -28,7 +28,7 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
 
         public override void OnStart()
         {
-            coolDown = Run.instance.GetRunStopwatch() + defaultTime;
+            coolDown = Run.instance.fixedTime + defaultTime;
             On.RoR2.Run.FixedUpdate += Run_FixedUpdate;
         }
 

@@ -502,12 +502,6 @@ namespace RiskOfRoutes
             } else
             {
                 Log.Info("OnPortalActivation: Interacting with vanilla portal");
-                RoutePortalManager vanilla = SamplePlugin.StageModifierDirector.activePortalInstances[0].GetComponent<RoutePortalManager>();
-                if(vanilla != null)
-                {
-                    SamplePlugin.StageModifierDirector.instance.currentNode = vanilla.routeNode;
-                    SamplePlugin.StageModifierDirector.instance.NetworkcurrentNodeSync = vanilla.nodeSync;
-                }
             }
             // Just in case, for other scenes added through traverse. its spaghettified already
             if (sceneExitController != null && routeNode != null)
