@@ -61,6 +61,11 @@ public class CombatModifierTests
         Assert.Contains("EnemyItems on end", log);
         Assert.Empty(Director.activeModifiers);
         Assert.Equal(0, Director.monsterTeamInventory.GetItemCountPermanent(item));
+        // Modifiers end in reverse order: two that save and restore the same elite tier cost leave it where it started.
+        var costs = EliteTiers().Select(t => t.costMultiplier).ToArray();
+        Director.reservedModifiers.AddRange(new[] { "MoreElites", "PowerfulElites" }.Select(n => new ModifierSync { name = n, stack = 1 }));
+        Session.Play("stage goolake", "leave");
+        Assert.Equal(costs, EliteTiers().Select(t => t.costMultiplier));
 
         // Loop end: a stage of order 5 that is left makes a new map from its start; earlier stages keep theirs.
         Session.Play("run 3", "stage golemplains", "charge", "enter 0");
@@ -231,12 +236,17 @@ public class CombatModifierTests
     public void EnemyItemGivesTheMonsterTeamAndEachSpawnedMonsterTheItemAndCleansUp()
     {
         var m = Begin("Hoof_EnemyItem", 2);
+        var second = StageModifierCatalog.StageModifierFromDef("Syringe_EnemyItem", 1);
+        second.OnStart();
         var hoof = ItemCatalog.FindItemIndex("Hoof");
         Assert.Equal(Director.commonDefaultStack * 2, Director.monsterTeamInventory.GetItemCountPermanent(hoof));
         var before = Monsters();
         Session.Play("spawn cscBeetle");
-        Assert.Equal(Director.commonDefaultStack * 2, Monsters().Except(before).Single().inventory.GetItemCountPermanent(hoof));
+        var beetle = Monsters().Except(before).Single().inventory; // each item once, however many EnemyItem modifiers run
+        Assert.Equal(Director.commonDefaultStack * 2, beetle.GetItemCountPermanent(hoof));
+        Assert.Equal(Director.commonDefaultStack, beetle.GetItemCountPermanent(ItemCatalog.FindItemIndex("Syringe")));
         m.OnEnd();
+        second.OnEnd();
         Assert.Equal(0, Director.monsterTeamInventory.GetItemCountPermanent(hoof));
         before = Monsters();
         Session.Play("spawn cscLesserWisp");
@@ -270,7 +280,7 @@ public class CombatModifierTests
     [Fact]
     public void DoppelgangerSendsACopyOfThePlayerAfterTheCooldownUntilEnded()
     {
-        var m = Begin("Doppelganger", 1, "give Hoof 2");
+        var m = Begin("Doppelganger", 1, "give Hoof 2", "clock 600"); // the cooldown runs on Run.fixedTime, not the run clock
         Session.Play("frame 14000");
         Assert.DoesNotContain(Object.FindObjectsOfType<CharacterMaster>(), c => c.inventory.GetItemCountPermanent(RoR2Content.Items.InvadingDoppelganger) > 0);
         Session.Play("frame 500");

@@ -79,21 +79,30 @@ public class RouteTests
         Assert.Equal(bannedRun, D.bannedModifiersRun.OrderBy(n => n).ToList());
         Assert.Equal(Names(mods).ToHashSet(), D.bannedModifiersStage);
 
-        // The teleporter takes a random portal's node and, with the setting on, that kind of portal's modifiers.
-        Session.Play("charge");
+        // The teleporter takes a random portal's node and, with the setting on, that same portal's modifiers.
+        Session.Play("run 102", "stage golemplains", "charge");
         var offered = Portals().Select(p => (p.routeNode, mods: string.Join(",", Names(p.stageModifiers)))).ToList();
         Session.Play("teleport");
-        Assert.Contains(D.currentNode, offered.Select(o => o.routeNode));
-        Assert.Contains(string.Join(",", D.modifiersSynced.Select(m => m.name)), offered.Select(o => o.mods));
+        Assert.Contains((D.currentNode, string.Join(",", D.modifiersSynced.Select(m => m.name))), offered);
 
         With(Mod.teleporterUseRandomMods, false, () =>
         {
-            Session.Play("run 7", "stage golemplains", "charge");
-            var nodes = Portals().Select(p => p.routeNode).ToList();
-            Session.Play("teleport");
-            Assert.Contains(D.currentNode, nodes);
-            Assert.Empty(D.modifiersSynced);
+            Session.Play("run 204", "stage golemplains");
+            for (int i = 0; i < 2; i++) // the second stage, entered without modifiers, offers only its own portals
+            {
+                Session.Play("charge");
+                var nodes = Portals().Select(p => p.routeNode).ToList();
+                Session.Play("teleport");
+                Assert.Contains(D.currentNode, nodes);
+                Assert.Empty(D.modifiersSynced);
+            }
         });
+
+        // A stage-5 teleporter with no route portals left still takes the player on.
+        Session.Play("run 7", "stage skymeadow");
+        D.currentNode = D.routeMap.GetRandomNodeOnFloor(4, Run.instance.stageRng);
+        Session.Play("charge", "teleport");
+        Assert.Equal("moon2", Stage.instance.sceneDef.baseSceneName);
     }
 
     [Fact]
@@ -107,6 +116,12 @@ public class RouteTests
         var late = Portals()[0];
         Assert.Subset(Names(late.stageModifiers).ToHashSet(), Names(calmMods).ToHashSet());
         Assert.True(NegativeStacks(late) > calmStacks, $"{string.Join(",", late.stageModifiers)} vs {string.Join(",", calmMods)}");
+        // New negative modifiers added for punishment are resolved as the others are: no bare EnemyItemModifier.
+        Session.Play("run 76", "stage golemplains", "clock 2880", "charge");
+        Assert.DoesNotContain("EnemyItemModifier", Portals().SelectMany(p => Names(p.stageModifiers)));
+        // A stage entered without modifiers counts its own time.
+        With(Mod.teleporterUseRandomMods, false, () =>
+            Assert.DoesNotContain("punishment stacks", Session.Play("run 12", "stage golemplains", "clock 400", "charge", "teleport", "clock 200", "charge")));
     }
 
     [Fact]
