@@ -970,7 +970,7 @@ public class StageModifierDirector : NetworkBehaviour
         }
 
         currentNode = routePortalManager.routeNode;
-        currentNodeSync = new Vector2(currentNode.x, currentNode.y);
+        NetworkcurrentNodeSync = new Vector2(currentNode.x, currentNode.y);
         
         foreach (var portalInstance in activePortalInstances)
         {
