@@ -43,8 +43,7 @@ namespace R2API
     public partial class CustomItem
     {
         public ItemDef ItemDef;
-        public ItemDisplayRuleDict ItemDisplayRules;
-        public CustomItem(ItemDef itemDef, ItemDisplayRuleDict itemDisplayRules) { ItemDef = itemDef; ItemDisplayRules = itemDisplayRules; }
+        public CustomItem(ItemDef itemDef, ItemDisplayRuleDict itemDisplayRules) => ItemDef = itemDef;
     }
 
     public static partial class ItemAPI

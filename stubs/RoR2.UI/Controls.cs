@@ -30,7 +30,6 @@ namespace RoR2.UI
         public Image image;
         public TooltipProvider tooltipProvider;
     }
-    public partial class CharacterSelectController : MonoBehaviour { }
     public partial class RefreshCanvasDrawOrder : MonoBehaviour { }
     public partial class PingIndicator : MonoBehaviour
     {

@@ -79,7 +79,7 @@ namespace RoR2
                 d.tier = (ItemTier)Enum.Parse(typeof(ItemTier), S(a, 1));
                 d.tags = S(a, 2).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => (ItemTag)Enum.Parse(typeof(ItemTag), t)).ToArray();
                 d.hidden = flags.Contains("h"); d.isConsumed = flags.Contains("c"); d.canRemove = !d.hidden;
-                d.nameToken = $"ITEM_{u}_NAME"; d.pickupToken = $"ITEM_{u}_PICKUP"; d.descriptionToken = $"ITEM_{u}_DESC"; d.loreToken = $"ITEM_{u}_LORE";
+                d.nameToken = $"ITEM_{u}_NAME"; d.pickupToken = $"ITEM_{u}_PICKUP"; d.descriptionToken = $"ITEM_{u}_DESC";
                 Language.SetString(d.nameToken, S(a, 4)); Language.SetString(d.pickupToken, S(a, 5)); Language.SetString(d.descriptionToken, S(a, 5));
                 d.requiredExpansion = Exp(pack);
                 d.pickupIconSprite = Asset<Sprite>($"RoR2/{Dir(pack)}/{n}/tex{n}Icon.png");
@@ -102,9 +102,9 @@ namespace RoR2
                 var d = New<EliteDef>(S(a, 0));
                 d.eliteEquipmentDef = EquipmentCatalog.GetEquipmentDef(EquipmentCatalog.FindEquipmentIndex(S(a, 1)));
                 d.requiredExpansion = d.eliteEquipmentDef ? d.eliteEquipmentDef.requiredExpansion : null;
-                d.eliteTier = (int)a[2]; d.healthBoostCoefficient = (float)a[3]; d.damageBoostCoefficient = (float)a[4];
+                d.eliteTier = (int)a[2];
                 d.modifierToken = "ELITE_MODIFIER_" + d.name.Substring(2).ToUpperInvariant();
-                Language.SetString(d.modifierToken, S(a, 5));
+                Language.SetString(d.modifierToken, S(a, 3));
                 EliteCatalog.Register(d);
             }
             foreach (var a in c["artifacts"])
@@ -127,7 +127,6 @@ namespace RoR2
                 d.nameToken = $"MAP_{u}_TITLE";
                 Language.SetString(d.nameToken, S(a, 4));
                 d.requiredExpansion = Exp(pack);
-                d.previewTexture = Asset<Texture2D>($"RoR2/{Dir(pack)}/{n}/texScenePreview{n}.png");
                 d.portalMaterial = Asset<Material>($"RoR2/Base/bazaar/matBazaarSeer{n}.mat");
                 SceneCatalog.Register(d);
                 scenes[n] = (d, S(a, 5));

@@ -80,7 +80,6 @@ namespace RoR2
 
     public partial class CharacterSpawnCard : SpawnCard
     {
-        public bool noElites;
         public Action<CharacterMaster> onPreSpawnSetup;
 
         // The card's prefab is a master: it takes the request's team, then spawns its body.
@@ -287,7 +286,7 @@ namespace RoR2
             if (currentMonsterCard == null && deck?.Count > 0) currentMonsterCard = deck.Evaluate(rng.nextNormalizedFloat);
             var card = currentMonsterCard;
             if (card == null) return false;
-            var tier = (card.spawnCard as CharacterSpawnCard)?.noElites == true ? null : eliteTiers.Where(t => t.costMultiplier > 1f && t.isAvailable(card.spawnCard.eliteRules) && t.availableDefs.Count > 0 && card.cost * t.costMultiplier <= monsterCredit).OrderByDescending(t => t.costMultiplier).FirstOrDefault();
+            var tier = eliteTiers.Where(t => t.costMultiplier > 1f && t.isAvailable(card.spawnCard.eliteRules) && t.availableDefs.Count > 0 && card.cost * t.costMultiplier <= monsterCredit).OrderByDescending(t => t.costMultiplier).FirstOrDefault();
             var elite = tier != null ? rng.NextElementUniform(tier.availableDefs) : null;
             var rule = new DirectorPlacementRule { placementMode = placementMode, spawnOnTarget = spawnTarget };
             DirectorCore.GetMonsterSpawnDistance(card.spawnDistance, out rule.minDistance, out rule.maxDistance);

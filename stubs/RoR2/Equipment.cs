@@ -24,7 +24,6 @@ namespace RoR2
         public string modifierToken;
         public EquipmentDef eliteEquipmentDef;
         public ExpansionManagement.ExpansionDef requiredExpansion;
-        public float healthBoostCoefficient = 1, damageBoostCoefficient = 1;
         public int eliteTier = 1;
         public EliteIndex eliteIndex { get; set; } = EliteIndex.None;
         public bool IsAvailable() => !requiredExpansion || !Run.instance || Run.instance.IsExpansionEnabled(requiredExpansion);
@@ -33,7 +32,6 @@ namespace RoR2
     public static partial class EquipmentCatalog
     {
         static readonly List<EquipmentDef> defs = new List<EquipmentDef>();
-        public static EquipmentDef[] equipmentDefs = Array.Empty<EquipmentDef>();
         public static EquipmentDef GetEquipmentDef(EquipmentIndex i) => i >= 0 && (int)i < defs.Count ? defs[(int)i] : null;
         public static EquipmentIndex FindEquipmentIndex(string name) => defs.Find(d => d.name == name)?.equipmentIndex ?? EquipmentIndex.None;
         // Stand-in only: adds a def from the game content data.
@@ -41,7 +39,6 @@ namespace RoR2
         {
             def.equipmentIndex = (EquipmentIndex)defs.Count;
             defs.Add(def);
-            equipmentDefs = defs.ToArray();
             PickupCatalog.AddEquipment(def);
             return def.equipmentIndex;
         }

@@ -10,16 +10,9 @@ namespace RoR2
     public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier, VoidTier1, VoidTier2, VoidTier3, VoidBoss }
     public enum ItemTag { Any, Damage, Healing, Utility, OnKillEffect, EquipmentRelated, SprintRelated, AIBlacklist, CannotCopy, WorldUnique, Scrap, PriorityScrap, FoodRelated }
 
-    public partial class ItemTierDef : ScriptableObject
-    {
-        public ItemTier tier;
-        public ColorCatalog.ColorIndex colorIndex, darkColorIndex;
-    }
-
     public partial class ItemDef : ScriptableObject
     {
-        public string nameToken, pickupToken, descriptionToken, loreToken;
-        public ItemTierDef _itemTierDef;
+        public string nameToken, pickupToken, descriptionToken;
         public ItemTier deprecatedTier;
         public ItemTag[] tags = Array.Empty<ItemTag>();
         public bool hidden, isConsumed, canRemove = true;
@@ -27,15 +20,11 @@ namespace RoR2
         public GameObject pickupModelPrefab;
         public ExpansionDef requiredExpansion;
         public ItemIndex itemIndex { get; set; } = ItemIndex.None;
-        public ItemTier tier
-        {
-            get => _itemTierDef ? _itemTierDef.tier : deprecatedTier;
-            set { _itemTierDef = null; deprecatedTier = value; }
-        }
+        public ItemTier tier { get => deprecatedTier; set => deprecatedTier = value; }
         public bool ContainsTag(ItemTag tag) => tag == ItemTag.Any || Array.IndexOf(tags, tag) >= 0;
         public bool DoesNotContainTag(ItemTag tag) => Array.IndexOf(tags, tag) < 0;
-        public ColorCatalog.ColorIndex colorIndex => _itemTierDef ? _itemTierDef.colorIndex : ColorCatalog.TierColor(tier, false);
-        public ColorCatalog.ColorIndex darkColorIndex => _itemTierDef ? _itemTierDef.darkColorIndex : ColorCatalog.TierColor(tier, true);
+        public ColorCatalog.ColorIndex colorIndex => ColorCatalog.TierColor(tier, false);
+        public ColorCatalog.ColorIndex darkColorIndex => ColorCatalog.TierColor(tier, true);
     }
 
     public static partial class ItemCatalog

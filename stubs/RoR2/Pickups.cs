@@ -34,7 +34,6 @@ namespace RoR2
         public ItemIndex itemIndex = ItemIndex.None;
         public EquipmentIndex equipmentIndex = EquipmentIndex.None;
         public ItemTier itemTier = ItemTier.NoTier;
-        public Color baseColor;
         public Sprite iconSprite;
         public GameObject displayPrefab;
     }
@@ -55,7 +54,7 @@ namespace RoR2
             var d = Add(new PickupDef
             {
                 internalName = "ItemIndex." + def.name, nameToken = def.nameToken, itemIndex = def.itemIndex, itemTier = def.tier,
-                baseColor = ColorCatalog.GetColor(def.colorIndex), iconSprite = def.pickupIconSprite, displayPrefab = def.pickupModelPrefab
+                iconSprite = def.pickupIconSprite, displayPrefab = def.pickupModelPrefab
             });
             items[def.itemIndex] = d.pickupIndex;
         }
@@ -64,7 +63,7 @@ namespace RoR2
             var d = Add(new PickupDef
             {
                 internalName = "EquipmentIndex." + def.name, nameToken = def.nameToken, equipmentIndex = def.equipmentIndex,
-                baseColor = ColorCatalog.GetColor(def.colorIndex), iconSprite = def.pickupIconSprite, displayPrefab = def.pickupModelPrefab
+                iconSprite = def.pickupIconSprite, displayPrefab = def.pickupModelPrefab
             });
             equipment[def.equipmentIndex] = d.pickupIndex;
         }

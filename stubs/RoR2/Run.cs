@@ -19,7 +19,7 @@ namespace RoR2
         public int loopClearCount => stageClearCount / 5;
         public SceneDef nextStageScene;
         public float fixedTime;
-        public bool isRunStopwatchPaused, isGameOverServer;
+        public bool isGameOverServer;
         float runStopwatch;
         public readonly List<ExpansionDef> enabledExpansions = new List<ExpansionDef>();
         public List<PickupIndex> availableTier1DropList = new List<PickupIndex>(), availableTier2DropList = new List<PickupIndex>(),
@@ -37,7 +37,7 @@ namespace RoR2
         void OrigFixedUpdate()
         {
             fixedTime += Time.fixedDeltaTime;
-            if (!isRunStopwatchPaused) runStopwatch += Time.fixedDeltaTime;
+            runStopwatch += Time.fixedDeltaTime;
         }
 
         // Host: creates the run object, its artifact manager and players, spawns each enabled expansion's run behaviour, then raises onRunStartGlobal.

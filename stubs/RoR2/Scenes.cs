@@ -11,15 +11,14 @@ namespace RoR2
 
     public partial class SceneDef : ScriptableObject
     {
-        public string cachedName, baseSceneNameOverride, nameToken;
+        public string cachedName, nameToken;
         public int stageOrder;
         public SceneType sceneType;
         public SceneCollection destinationsGroup, loopedDestinationsGroup;
-        public Texture previewTexture;
         public Material portalMaterial;
         public ExpansionManagement.ExpansionDef requiredExpansion;
         public SceneIndex sceneDefIndex { get; set; } = SceneIndex.Invalid;
-        public string baseSceneName => string.IsNullOrEmpty(baseSceneNameOverride) ? cachedName : baseSceneNameOverride;
+        public string baseSceneName => cachedName;
         public override string ToString() => cachedName;
     }
 

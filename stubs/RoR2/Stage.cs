@@ -12,7 +12,6 @@ namespace RoR2
         public static Stage instance { get; private set; }
         public static event Action<Stage> onStageStartGlobal, onServerStageBegin, onServerStageComplete;
         public SceneDef sceneDef;
-        public float entryTime;
         public bool completed;
 
         // Host: loads the scene, builds its content (scene data, directors) and populates it, then spawns the players' bodies and raises the stage events.
@@ -27,7 +26,6 @@ namespace RoR2
             stage.sceneDef = scene;
             if (run)
             {
-                stage.entryTime = run.GetRunStopwatch();
                 run.stageRng = new Xoroshiro128Plus(run.stageRngGenerator.nextUlong);
                 run.PickNextStageSceneFromCurrentSceneDestinations();
             }

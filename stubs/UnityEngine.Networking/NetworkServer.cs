@@ -69,8 +69,6 @@ namespace UnityEngine.Networking
 
     [AttributeUsage(AttributeTargets.Field)] public partial class SyncVarAttribute : Attribute { public string hook; }
     [AttributeUsage(AttributeTargets.Method)] public partial class ServerAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public partial class ClientAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public partial class ClientRpcAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public partial class TargetRpcAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method)] public partial class CommandAttribute : Attribute { }
 }

@@ -39,7 +39,6 @@ namespace UnityEngine.Networking
         public short ReadInt16() => r.ReadInt16();
         public ushort ReadUInt16() => r.ReadUInt16();
         public int ReadInt32() => r.ReadInt32();
-        public uint ReadUInt32() => r.ReadUInt32();
         public bool ReadBoolean() => r.ReadBoolean();
         public float ReadSingle() => r.ReadSingle();
         public Vector2 ReadVector2() => new Vector2(r.ReadSingle(), r.ReadSingle());

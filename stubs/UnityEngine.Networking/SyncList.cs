@@ -28,12 +28,9 @@ namespace UnityEngine.Networking
             set { bool changed = !EqualityComparer<T>.Default.Equals(m_Objects[i], value); m_Objects[i] = value; if (changed) Sent(Operation.OP_SET, i); }
         }
         public void Add(T item) { m_Objects.Add(item); Sent(Operation.OP_ADD, m_Objects.Count - 1); }
-        public void Insert(int index, T item) { m_Objects.Insert(index, item); Sent(Operation.OP_INSERT, index); }
         public void Clear() { m_Objects.Clear(); Sent(Operation.OP_CLEAR, 0); }
         public bool Remove(T item) { int i = m_Objects.IndexOf(item); if (i < 0) return false; m_Objects.RemoveAt(i); Sent(Operation.OP_REMOVE, i); return true; }
-        public void RemoveAt(int index) { m_Objects.RemoveAt(index); Sent(Operation.OP_REMOVEAT, index); }
         public bool Contains(T item) => m_Objects.Contains(item);
-        public int IndexOf(T item) => m_Objects.IndexOf(item);
         public IEnumerator<T> GetEnumerator() => m_Objects.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
