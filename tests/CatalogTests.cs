@@ -98,28 +98,16 @@ public class CatalogTests
     }
 
     [Fact]
-    public void StartingARunBuildsTheMapRunBansAndRunDefs()
+    public void StartingARunBuildsTheRunBansAndRunDefs() // its map: RouteTests
     {
-        Session.Play();
-        int width = Plugin.routeMapWidth.Value;
-        try
-        {
-            Plugin.routeMapWidth.Value = 5;
-            var log = Session.Play("run 7");
-            var director = StageModifierDirector.instance;
-            Assert.NotNull(director);
-            Assert.Equal(5, director.routeMap.width);
-            Assert.Equal(3, director.routeMap.root.GetPaths().Count);
-            Assert.All(director.routeMap.root.GetPaths(), n => Assert.Equal(1, n.y));
-            Assert.Same(director.routeMap.root, director.currentNode);
-            Assert.Contains("that has 3 paths", log);
-            Assert.Subset(director.bannedModifiersRun, new HashSet<string> { "BearVoid_EnemyItem", "LunarSun_LunarItem", "Command" });
-            Assert.DoesNotContain("GoldOnHit_LunarItem", director.bannedModifiersRun);
-            Assert.Equal(StageModifierCatalog.AllDefs.Keys.OrderBy(k => k), StageModifierCatalog.RunDefs.Keys.OrderBy(k => k));
-            Assert.Contains("Sacrifice", StageModifierCatalog.generalNegativePool);
-            Assert.Contains("GoldOnHit_LunarItem", StageModifierCatalog.generalNegativePool);
-        }
-        finally { Plugin.routeMapWidth.Value = width; }
+        Session.Play("run 7");
+        var director = StageModifierDirector.instance;
+        Assert.NotNull(director);
+        Assert.Subset(director.bannedModifiersRun, new HashSet<string> { "BearVoid_EnemyItem", "LunarSun_LunarItem", "Command" });
+        Assert.DoesNotContain("GoldOnHit_LunarItem", director.bannedModifiersRun);
+        Assert.Equal(StageModifierCatalog.AllDefs.Keys.OrderBy(k => k), StageModifierCatalog.RunDefs.Keys.OrderBy(k => k));
+        Assert.Contains("Sacrifice", StageModifierCatalog.generalNegativePool);
+        Assert.Contains("GoldOnHit_LunarItem", StageModifierCatalog.generalNegativePool);
     }
 
     [Fact]

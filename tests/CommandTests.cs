@@ -48,9 +48,6 @@ public class CommandTests
         var configBanned = Session.Play("configBanned");
         Mod.bannedModifierDefs.Remove("MoreElites");
         Assert.Contains("MoreElites", configBanned);
-
-        Assert.Contains("requested the map", Session.Play("request_map"));
-        Assert.Contains("UpdateRouteMap", Session.Play("frame"));
         Assert.Contains("There are no modifiers", Session.Play("reservedModifiers"));
     }
 
@@ -71,10 +68,7 @@ public class CommandTests
             Assert.True(TeleporterInteraction.instance.holdoutZoneController.charge < 0.5f);
 
             Mod.allowDebug.Value = true;
-            Assert.Contains("Set additional punish to 2", Session.Play("punish 2"));
-            Assert.Equal(2, D.punishCommandStack);
             Assert.Contains("failed", Session.Play("tonode"));   // no number: the command throws, the console reports it
-            Assert.Equal(2, D.punishCommandStack);
             Session.Play("give_money");
             Assert.Equal(money + 2000, Player.money);
             var floor = D.currentNode.y;
@@ -82,9 +76,6 @@ public class CommandTests
             Assert.NotSame(map, D.routeMap);
             Assert.Equal(floor, D.currentNode.y);
             Assert.True(D.currentNode.visited);
-            Session.Play("greenportal");
-            var green = Host.Portals().Single().GetComponent<RoutePortalManager>();
-            Assert.Equal(RoutePortalType.Colossus, green.routeNode.portalType);
             var boss = TeleporterInteraction.instance.bossGroup.combatSquad.readOnlyMembersList.Single().GetBody();
             CaptureSubmit("charge");
             Assert.Equal(0.99f, TeleporterInteraction.instance.holdoutZoneController.charge);

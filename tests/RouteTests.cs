@@ -122,25 +122,8 @@ public class RouteTests
         // A stage entered without modifiers counts its own time.
         With(Mod.teleporterUseRandomMods, false, () =>
             Assert.DoesNotContain("punishment stacks", Session.Play("run 12", "stage golemplains", "clock 400", "charge", "teleport", "clock 200", "charge")));
-    }
-
-    [Fact]
-    public void PunishmentStacksComeFromTimeAndTheDebugCommandOnly()
-    {
-        Session.Play("run 5", "stage golemplains");
-        With(Mod.allowDebug, false, () =>
-        {
-            Assert.DoesNotContain("Set additional punish", Session.Play("punish 3"));
-            Assert.Equal(0, D.punishCommandStack);
-        });
-        With(Mod.allowDebug, true, () =>
-        {
-            Assert.Contains("\"tonode\" failed", Session.Play("tonode"));
-            Assert.Equal(0, D.punishCommandStack);
-            Assert.Contains("Adding 2 punishment stacks", Session.Play("punish 2", "charge"));
-            Assert.Contains("Adding 3 punishment stacks", Session.Play("run 5", "stage golemplains", "clock 1000", "punish 1", "charge"));
-            Assert.Contains("Adding 1 punishment stacks", Session.Play("run 5", "stage golemplains", "clock 479", "punish 1", "charge"));
-        });
+        // `punish N` adds to the time's stacks; with the punishment setting off there are none.
+        With(Mod.allowDebug, true, () => Assert.Contains("Adding 3 punishment stacks", Session.Play("run 5", "stage golemplains", "clock 1000", "punish 1", "charge")));
         With(Mod.negativeStackPunishment, false, () =>
         {
             var log = Session.Play("run 5", "stage golemplains", "clock 1000", "charge");

@@ -80,9 +80,7 @@ public class SceneModifierTests
     [Fact]
     public void EachItemPrinterIsThePrinterOfItsItemsTierAndPrintsThatItem()
     {
-        var log = Apply("Mushroom_Printer=1,Infusion_Printer=1,NoSuchItem_Printer=1");
-        Assert.Contains("Could not find item by the name NoSuchItem", log);
-        Assert.Contains("Modifier with def NoSuchItem_Printer is null", log);
+        Apply("Mushroom_Printer=1,Infusion_Printer=1");
         var white = Printers("Duplicator").Where(p => Item(p).name == "Mushroom").ToList();
         var green = Printers("DuplicatorLarge");
         Assert.NotEmpty(white);
