@@ -34,6 +34,19 @@ namespace UnityEngine.Networking
         public IEnumerator<T> GetEnumerator() => m_Objects.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
+        // The whole list as the weaver writes it: a ushort count, then each item.
+        public static void WriteInstance(NetworkWriter writer, SyncList<T> items)
+        {
+            writer.Write((ushort)items.Count);
+            foreach (var item in items) items.SerializeItem(writer, item);
+        }
+        public static void ReadReference(NetworkReader reader, SyncList<T> syncList)
+        {
+            int count = reader.ReadUInt16();
+            syncList.m_Objects.Clear();
+            for (int i = 0; i < count; i++) syncList.m_Objects.Add(syncList.DeserializeItem(reader));
+        }
+
         // Message: (byte)op, packed index, item (none for clear/removeAt).
         public void HandleMsg(NetworkReader reader)
         {
@@ -58,17 +71,5 @@ namespace UnityEngine.Networking
     {
         public override void SerializeItem(NetworkWriter writer, string item) => writer.Write(item);
         public override string DeserializeItem(NetworkReader reader) => reader.ReadString();
-
-        public static void WriteInstance(NetworkWriter writer, SyncListString items)
-        {
-            writer.Write((ushort)items.Count);
-            foreach (var s in items) writer.Write(s);
-        }
-        public static void ReadReference(NetworkReader reader, SyncListString syncList)
-        {
-            int count = reader.ReadUInt16();
-            syncList.m_Objects.Clear();
-            for (int i = 0; i < count; i++) syncList.m_Objects.Add(reader.ReadString());
-        }
     }
 }

@@ -1238,7 +1238,6 @@ public class StageModifierDirector : NetworkBehaviour
 
     private static int kListmodifiersSynced;
     private static int kRpcRpcReceiveFullMap;
-    private static readonly SyncListRouteNode routeNodeItems = new SyncListRouteNode();
 
     protected static void InvokeSyncListmodifiersSynced(NetworkBehaviour obj, NetworkReader reader)
     {
@@ -1257,7 +1256,9 @@ public class StageModifierDirector : NetworkBehaviour
             Debug.LogError("RPC RpcReceiveFullMap called on server.");
             return;
         }
-        ((StageModifierDirector)obj).RpcReceiveFullMap(ReadItems(reader, routeNodeItems).ToArray(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean(), reader.ReadSingle());
+        SyncListRouteNode map = new SyncListRouteNode();
+        SyncListRouteNode.ReadReference(reader, map);
+        ((StageModifierDirector)obj).RpcReceiveFullMap(map.ToArray(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean(), reader.ReadSingle());
     }
 
     public void CallRpcReceiveFullMap(RouteNodeSync[] map, int width, int height, bool moon, float hostStageEnterTime)
@@ -1272,7 +1273,10 @@ public class StageModifierDirector : NetworkBehaviour
         writer.Write((short)2);
         writer.WritePackedUInt32((uint)kRpcRpcReceiveFullMap);
         writer.Write(base.GetComponent<NetworkIdentity>().netId);
-        WriteItems(writer, routeNodeItems, map);
+        SyncListRouteNode items = new SyncListRouteNode();
+        foreach (RouteNodeSync node in map)
+            items.Add(node);
+        SyncListRouteNode.WriteInstance(writer, items);
         writer.WritePackedUInt32((uint)width);
         writer.WritePackedUInt32((uint)height);
         writer.Write(moon);
@@ -1289,29 +1293,13 @@ public class StageModifierDirector : NetworkBehaviour
         NetworkCRC.RegisterBehaviour("StageModifierDirector", 0);
     }
 
-    // A list as the weaver writes one: a ushort count, then each item through the SyncList's item serialisation.
-    private static void WriteItems<T>(NetworkWriter writer, SyncList<T> serializer, IEnumerable<T> items)
-    {
-        writer.Write((ushort)items.Count());
-        foreach (T item in items)
-            serializer.SerializeItem(writer, item);
-    }
-
-    private static List<T> ReadItems<T>(NetworkReader reader, SyncList<T> serializer)
-    {
-        List<T> items = new List<T>();
-        for (int i = reader.ReadUInt16(); i > 0; i--)
-            items.Add(serializer.DeserializeItem(reader));
-        return items;
-    }
-
     // All members when initial, otherwise the dirty bits then the dirty members (one bit each, in declaration order).
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
         uint dirty = forceAll ? uint.MaxValue : base.syncVarDirtyBits;
         if (!forceAll)
             writer.WritePackedUInt32(dirty);
-        if ((dirty & 1U) != 0U) WriteItems(writer, this.modifiersSynced, this.modifiersSynced);
+        if ((dirty & 1U) != 0U) SyncListModifier.WriteInstance(writer, this.modifiersSynced);
         if ((dirty & 2U) != 0U) writer.WritePackedUInt32((uint)this.mapWidth);
         if ((dirty & 4U) != 0U) writer.WritePackedUInt32((uint)this.mapHeight);
         if ((dirty & 8U) != 0U) writer.Write(this.isMoonVisited);
@@ -1337,12 +1325,7 @@ public class StageModifierDirector : NetworkBehaviour
     public override void OnDeserialize(NetworkReader reader, bool initialState)
     {
         int num = initialState ? -1 : (int)reader.ReadPackedUInt32();
-        if ((num & 1) != 0)
-        {
-            this.modifiersSynced.Clear();
-            foreach (ModifierSync modifier in ReadItems(reader, this.modifiersSynced))
-                this.modifiersSynced.Add(modifier);
-        }
+        if ((num & 1) != 0) SyncListModifier.ReadReference(reader, this.modifiersSynced);
         if ((num & 2) != 0) this.mapWidth = (int)reader.ReadPackedUInt32();
         if ((num & 4) != 0) this.mapHeight = (int)reader.ReadPackedUInt32();
         if ((num & 8) != 0) this.isMoonVisited = reader.ReadBoolean();
