@@ -156,6 +156,9 @@ public class CatalogTests
             Assert.DoesNotContain("Sacrifice", StageModifierCatalog.generalNegativePool);
             Assert.Contains("Bomb", StageModifierCatalog.generalNegativePool);
             Assert.Same(run["Sacrifice"], StageModifierCatalog.FindModifier("Sacrifice"));
+            // a modded tier keeps the def's availability: an artifact already on in the run is not offered
+            Session.Play("run 9 artifacts Sacrifice");
+            Assert.Equal(new[] { "null" }, Picks(new HashSet<string>(), ModifierTier.Tier2, new List<string> { "Sacrifice" }, 3));
         }
         finally
         {

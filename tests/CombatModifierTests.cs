@@ -72,6 +72,12 @@ public class CombatModifierTests
         Assert.Contains("Created new map", Session.Play("leave"));
         Assert.NotSame(map, Director.routeMap);
         Assert.Equal((0, 0), (Director.currentNode.x, Director.currentNode.y));
+        // ...also when the stage has no teleporter left.
+        Session.Play("run 3", "stage skymeadow");
+        Object.Destroy(TeleporterInteraction.instance.gameObject);
+        map = Director.routeMap;
+        Assert.Contains("Created new map", Session.Play("frame", "leave"));
+        Assert.NotSame(map, Director.routeMap);
         // ...unless the primordial teleporter was charged: the moon is the next stage, the map is kept.
         Session.Play("run 3", "stage skymeadow", "charge");
         map = Director.routeMap;

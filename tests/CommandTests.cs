@@ -68,7 +68,7 @@ public class CommandTests
             Assert.True(TeleporterInteraction.instance.holdoutZoneController.charge < 0.5f);
 
             Mod.allowDebug.Value = true;
-            Assert.Contains("failed", Session.Play("tonode"));   // no number: the command throws, the console reports it
+            Assert.Contains("tonode: needs a number", Session.Play("tonode"));   // no number: the command says so
             Session.Play("give_money");
             Assert.Equal(money + 2000, Player.money);
             var floor = D.currentNode.y;

@@ -24,5 +24,8 @@ public class LoadTests
         Assert.NotEqual(ItemIndex.None, RiskOfRoutes.Items.ModItemsManager.falseSonBless.itemIndex);
         Assert.NotEqual(ItemIndex.None, RiskOfRoutes.Items.ModItemsManager.soulCostCurse.itemIndex);
         Assert.Contains(R2API.PrefabAPI.networkPrefabs, p => p.name == "somethingUnique");
+        // the chef's station takes copies of the game's props and leaves the game's assets as they are
+        Assert.NotNull(RiskOfRoutes.AssetManager.chefPrefab.transform.Find("lunarTable"));
+        Assert.Null(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<UnityEngine.GameObject>("RoR2/Base/bazaar/Bazaar_LunarTable.prefab").WaitForCompletion().transform.parent);
     }
 }

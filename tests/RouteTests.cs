@@ -166,6 +166,8 @@ public class RouteTests
             Assert.NotEmpty(exit.stageModifiers);
             EntersWithNodeAndModifiers(exit, Run.instance.nextStageScene.cachedName);
         });
+        // Without the Routes expansion the arena keeps the game's exit.
+        Assert.DoesNotContain("Arena portal was replaced", Session.Play("run 3 noexpansion", "stage arena"));
     }
 
     // Entering the portal leads to the scene with its node current and its modifiers applied.
@@ -268,6 +270,7 @@ public class RouteTests
         Assert.Equal(3, falseSon.front.y);
         Assert.Equal(RoutePortalType.SolusWing, map.CreateHardwareNode(map.GetRandomNodeOnFloor(3, Run.instance.stageRng)).portalType);
         Assert.Null(map.CreateColossusNode(map.GetRandomNodeOnFloor(4, Run.instance.stageRng)));
+        Assert.Null(map.CreateColossusNode(map.GetRandomNodeOnFloor(3, Run.instance.stageRng)));
     }
 
     [Fact]

@@ -104,7 +104,7 @@ public class SceneModifierTests
         Assert.All(yellow, i => Assert.Equal(ItemTier.Boss, i.tier));
         Assert.Contains(yellow, i => i.tags.Contains(ItemTag.Damage));
         Assert.Contains("No yellow items available for tag FoodRelated", log);
-        Assert.Contains("No red items available for tag Any", log); // no item carries ItemTag.Any: the untagged printer falls back to all
+        Assert.DoesNotContain("No red items available for tag Any", log); // the untagged printer takes any red item
         var end = Session.Play("leave");
         Assert.Contains("RedPrinter on end", end);
         Assert.Contains("YellowPrinterModifier on end", end);
@@ -159,6 +159,13 @@ public class SceneModifierTests
         Session.Play("stage foggyswamp");
         Spawn("RoR2/Base/ShrineCleanse/iscShrineCleanse.asset");
         Session.Play("buy ShrineCleanse");
+        Assert.Equal(0, Inv.GetItemCountPermanent(ModItemsManager.soulCostCurse));
+        // A player who is dead when the stage ends loses the curse as well.
+        Apply("SoulCost=1");
+        Spawn("RoR2/Base/ShrineCleanse/iscShrineCleanse.asset");
+        Session.Play("buy ShrineCleanse");
+        Player.GetBody().healthComponent.Suicide();
+        Session.Play("frame", "leave");
         Assert.Equal(0, Inv.GetItemCountPermanent(ModItemsManager.soulCostCurse));
     }
 

@@ -66,6 +66,18 @@ public class SyncTests
         Client(director, false, copy);
         Assert.Equal(Fields(director), Fields(copy));
         Object.Destroy(copy.gameObject);
+        // A synced modifier whose stack changes is sent again; a node whose only change is a hidden-realm visit differs.
+        var ops = new List<SyncListModifier.Operation>();
+        director.modifiersSynced.Callback = (op, i) => ops.Add(op);
+        var changed = director.modifiersSynced[0];
+        changed.stack++;
+        director.modifiersSynced[0] = changed;
+        director.modifiersSynced.Callback = null;
+        Assert.Equal(new[] { SyncListModifier.Operation.OP_SET }, ops);
+        var node = director.routeMap.root;
+        var unvisited = new RouteNodeSync(node);
+        node.goldshoresVisited = true;
+        Assert.False(unvisited.Equals(new RouteNodeSync(node)));
 
         // A portal's changed SyncVars only: nothing dirty writes nothing; the changed ones reach a client that has the initial state.
         Session.Play("charge");

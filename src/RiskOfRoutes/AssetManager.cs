@@ -580,7 +580,7 @@ namespace RiskOfRoutes
 
             // meal prep prefab with the lunar table, steaks, seed, cleaver and wok
             // added as its children
-            GameObject lunarTable = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/bazaar/Bazaar_LunarTable.prefab").WaitForCompletion();
+            GameObject lunarTable = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/bazaar/Bazaar_LunarTable.prefab").WaitForCompletion(), "lunarTable");
             GameObject chefPrefab = AssetManager.chefPrefab;
             GameObject steak1 = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/FlatHealth/DisplaySteakFlat.prefab").WaitForCompletion(), "steak1"); 
             GameObject steak2 = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>("RoR2/Base/FlatHealth/DisplaySteakFlat.prefab").WaitForCompletion(), "steak2");

@@ -213,12 +213,12 @@ public class RouteMapUI : MonoBehaviour
 
         // dynamically size the grid based on the number of available lanes
         var stepX = isMapVertical
-            ? usableW / (count - 1)
+            ? usableW / Mathf.Max(count - 1, 1)
             : usableW / height;
 
         var stepY = isMapVertical
             ? usableH / height
-            : usableH / (count - 1);
+            : usableH / Mathf.Max(count - 1, 1);
 
         // get directions / positions right.
         startRect.anchorMin = new Vector2(0.5f, 0.5f);

@@ -253,23 +253,23 @@ namespace RiskOfRoutes
 
             foreach(var item in modArtifacts) {
                 var info = item.Split('=');
-                if (info.Length < 3) continue;
+                if (info.Length < 3 || !int.TryParse(info[2], out int tierIndex)) continue;
                 moddedArtifactsInfo.Add(new DefInfo() {
                     name = info[0],
                     isNegative = info[1] == "-",
-                    tier = (ModifierTier)int.Parse(info[2])
+                    tier = (ModifierTier)tierIndex
                 });
             }
             var modLunar = moddedLunarsConfig.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
 
             foreach (var item in modLunar) {
                 var info = item.Split('=');
-                if (info.Length < 3) continue;
+                if (info.Length < 3 || !int.TryParse(info[2], out int tierIndex)) continue;
 
                 moddedLunarsInfo.Add(new DefInfo() {
                     name = info[0],
                     isNegative = info[1] == "-",
-                    tier = (ModifierTier)int.Parse(info[2])
+                    tier = (ModifierTier)tierIndex
                 });
             }
         }

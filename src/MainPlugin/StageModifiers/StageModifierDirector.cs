@@ -161,7 +161,7 @@ public class StageModifierDirector : NetworkBehaviour
         currentNode = routeMap.GetStartingNode();
 
         currentNode.visited = true;
-        currentNodeSync = new Vector2(currentNode.x, currentNode.y);
+        NetworkcurrentNodeSync = new Vector2(currentNode.x, currentNode.y);
         Log.Info($"Current:{currentNode.x},{currentNode.y} that has {currentNode.GetPaths().Count} paths");
         routeMap.isDirty = true;
     }
@@ -232,7 +232,7 @@ public class StageModifierDirector : NetworkBehaviour
 
             if (modifier.name == "SoulCost")
             {
-                cursePerStack = modifier.stack;
+                NetworkcursePerStack = modifier.stack;
             }
         }
 
@@ -285,9 +285,9 @@ public class StageModifierDirector : NetworkBehaviour
                 routeMap = new RouteMap(Run.instance.runRNG);
                 Log.Info("Created new map");
                 currentNode = routeMap.GetStartingNode();
-                currentNodeSync = new Vector2(currentNode.x, currentNode.y);
+                NetworkcurrentNodeSync = new Vector2(currentNode.x, currentNode.y);
                 Log.Info($"Current:{currentNode.x},{currentNode.y} that has {currentNode.GetPaths().Count} paths");
-                Log.Info($"Teleporter:{TeleporterInteraction.instance.sceneExitController.useRunNextStageScene}");
+                Log.Info($"Teleporter:{TeleporterInteraction.instance?.sceneExitController.useRunNextStageScene}");
             }
         }
         else

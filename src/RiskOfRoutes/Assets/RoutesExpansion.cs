@@ -47,6 +47,7 @@ namespace RiskOfRoutes
         private static void ReplaceArenaExitPortal(On.RoR2.ArenaMissionController.orig_OnStartServer orig, ArenaMissionController self)
         {
             orig(self);
+            if (!Run.instance.IsExpansionEnabled(routesExpansion)) return;
 
 
 
@@ -501,6 +502,7 @@ namespace RiskOfRoutes
                 routePortalManager.NetworkisUsingModifiers = false;
                 routePortalManager.routeNode = SamplePlugin.StageModifierDirector.instance.currentNode;
                 routePortalManager.NetworkdestinationSceneIndex = (int)Run.instance.nextStageScene.sceneDefIndex;
+                return result;
             }
 
             if (routePortalManager.isUsingModifiers)

@@ -274,9 +274,9 @@ public class RouteMap
     public RouteNode CreateColossusNode(RouteNode current, bool currentLayer = false)
     {
         //Only works at this moment if you are in the correct colum
-        if (current.y == height - 1 || current.y > 3) return null;
-
         int limit = currentLayer ? current.y : current.y + 1;
+
+        if (current.y == height - 1 || limit > 3) return null;
 
         Log.Info("Creating colossus node");
         isDirty = true;

@@ -29,7 +29,7 @@ namespace SamplePlugin
 
         public bool Equals(ModifierSync other)
         {
-            return this.name == other.name;
+            return this.name == other.name && this.stack == other.stack && this.isArtifact == other.isArtifact;
         }
     }
     public class SyncListModifier : SyncListStruct<ModifierSync>
@@ -139,7 +139,10 @@ namespace SamplePlugin
                 rightX == other.rightX &&
                 rightY == other.rightY &&
                 bonusX == other.bonusX &&
-                bonusY == other.bonusY;
+                bonusY == other.bonusY &&
+                shopVisited == other.shopVisited &&
+                goldshoresVisited == other.goldshoresVisited &&
+                voidFieldsVisited == other.voidFieldsVisited;
         }
 
     }

@@ -388,7 +388,10 @@ namespace RiskOfRoutes.StageModifiers
                 }
                 string name = parts[0];
                 bool isNegative = parts[1] == "-";
-                int tier = int.Parse(parts[2]);
+                if (!int.TryParse(parts[2], out int tier))
+                {
+                    continue;
+                }
                 moddedLunarsTierConfig.Add(new DefInfo { name = name, isNegative = isNegative, tier = (ModifierTier)tier } );
 
             }
@@ -404,7 +407,10 @@ namespace RiskOfRoutes.StageModifiers
                 }
                 string name = parts[0];
                 bool isNegative = parts[1] == "-";
-                int tier = int.Parse(parts[2]);
+                if (!int.TryParse(parts[2], out int tier))
+                {
+                    continue;
+                }
                 moddedArtifactsTierConfig.Add(new DefInfo { name = name, isNegative = isNegative, tier = (ModifierTier)tier } );
 
             }
@@ -449,6 +455,8 @@ namespace RiskOfRoutes.StageModifiers
                     {
                         spriteIcon = modifierDef.spriteIcon,
                         isArtifact = modifierDef.isArtifact,
+                        isAvailable = modifierDef.isAvailable,
+                        isStackable = modifierDef.isStackable,
 
                         nameToken = modifierDef.nameToken,
                         descriptionToken = modifierDef.descriptionToken,
@@ -461,6 +469,8 @@ namespace RiskOfRoutes.StageModifiers
                     {
                         spriteIcon = modifierDef.spriteIcon,
                         isArtifact = modifierDef.isArtifact,
+                        isAvailable = modifierDef.isAvailable,
+                        isStackable = modifierDef.isStackable,
 
                         nameToken = modifierDef.nameToken,
                         descriptionToken = modifierDef.descriptionToken,

@@ -123,6 +123,7 @@ namespace RiskOfRoutes.Helpers
         [ConCommand(commandName = "bannedStage", flags = ConVarFlags.ExecuteOnServer, helpText = "Get modifiers banned for stage")]
         static void CCGetBannedStage(ConCommandArgs args)
         {
+            if (StageModifierDirector.instance == null) return;
             Log.Info($"Banned on stage: ");
             foreach (var name in StageModifierDirector.instance.bannedModifiersStage)
             {
@@ -135,7 +136,13 @@ namespace RiskOfRoutes.Helpers
         {
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active)
                 return;
-            int count = args.TryGetArgInt(0).Value;
+            int? arg = args.TryGetArgInt(0);
+            if (!arg.HasValue)
+            {
+                Log.Warning($"{args.commandName}: needs a number");
+                return;
+            }
+            int count = arg.Value;
             StageModifierDirector.instance.punishCommandStack = count;
             Log.Info($"Set additional punish to {count}");
             Log.Info($"Banned on stage: ");
@@ -189,6 +196,7 @@ namespace RiskOfRoutes.Helpers
         [ConCommand(commandName = "bannedRun", flags = ConVarFlags.ExecuteOnServer, helpText = "Get modifiers banned for run")]
         static void CCGetBannedRun(ConCommandArgs args)
         {
+            if (StageModifierDirector.instance == null) return;
             Log.Info($"Banned in run: ");
             foreach (var name in StageModifierDirector.instance.bannedModifiersRun)
             {
@@ -327,7 +335,8 @@ namespace RiskOfRoutes.Helpers
             Log.Info($"\tNext scene:" + Run.instance.nextStageScene.cachedName);
             Log.Info($"\tCurr scene:" + Stage.instance.sceneDef.cachedName);
             Log.Info($"\tLoop clear count:{Run.instance.loopClearCount}");
-            Log.Info($"Child node: {curNode.GetPaths(false)[0].x}.{curNode.GetPaths(false)[0].y}: {curNode.GetPaths(false)[0].portalType}");
+            if (curNode.GetPaths(false).Count > 0)
+                Log.Info($"Child node: {curNode.GetPaths(false)[0].x}.{curNode.GetPaths(false)[0].y}: {curNode.GetPaths(false)[0].portalType}");
         }
         [ConCommand(commandName = "availableElites", flags = ConVarFlags.ExecuteOnServer, helpText = "Get all elites that can spawn on current stage")]
         static void CCGetElitesAvailable(ConCommandArgs args)
@@ -363,7 +372,13 @@ namespace RiskOfRoutes.Helpers
         {
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active)
                 return;
-            int count = args.TryGetArgInt(0).Value;
+            int? arg = args.TryGetArgInt(0);
+            if (!arg.HasValue)
+            {
+                Log.Warning($"{args.commandName}: needs a number");
+                return;
+            }
+            int count = arg.Value;
             StageModifierDirector.instance.punishCommandStack = count;
             Log.Info($"Set additional punish to {count}");
         }
@@ -373,7 +388,7 @@ namespace RiskOfRoutes.Helpers
         static void GetCoeff(ConCommandArgs args)
         {
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active) return;
-            if (args.senderMaster)
+            if (args.senderMaster && args.senderMaster.GetBody())
             {
                 args.senderMaster.GetBody().inventory.GiveItemPermanent(RoR2Content.Items.AlienHead, 1);
                 args.senderMaster.GetBody().inventory.GiveItemPermanent(RoR2Content.Items.Knurl, 1);
@@ -537,6 +552,7 @@ namespace RiskOfRoutes.Helpers
         static void CCSpawnGreenPortal(ConCommandArgs args)
         {
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active) return;
+            if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
             Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
@@ -561,6 +577,7 @@ namespace RiskOfRoutes.Helpers
         static void CCSpawnMountainShrine(ConCommandArgs args)
         {
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active) return;
+            if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
             Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
@@ -583,13 +600,14 @@ namespace RiskOfRoutes.Helpers
         static void CCSpawnShopPortal(ConCommandArgs args)
         {
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active) return;
+            if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
             Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
             var def = LegacyResourcesAPI.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscShopPortal");
             if (!def)
             {
-                def = Addressables.LoadAssetAsync<SpawnCard>("RoR2/DLC2/PortalColossus/iscPortalColossus.asset").WaitForCompletion();
+                def = Addressables.LoadAssetAsync<SpawnCard>("RoR2/Base/PortalShop/iscShopPortal.asset").WaitForCompletion();
             }
             if (!def)
             {
@@ -607,6 +625,7 @@ namespace RiskOfRoutes.Helpers
         static void CCSpawnVirtualPortal(ConCommandArgs args)
         {
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active) return;
+            if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
             Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
@@ -630,13 +649,14 @@ namespace RiskOfRoutes.Helpers
         static void CCSpawnGoldPortal(ConCommandArgs args)
         {
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active) return;
+            if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
             Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
             var def = LegacyResourcesAPI.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscGoldshoresPortal");
             if (!def)
             {
-                def = Addressables.LoadAssetAsync<SpawnCard>("RoR2/DLC2/PortalColossus/iscPortalColossus.asset").WaitForCompletion();
+                def = Addressables.LoadAssetAsync<SpawnCard>("RoR2/Base/PortalGoldshores/iscGoldshoresPortal.asset").WaitForCompletion();
             }
             if (!def)
             {

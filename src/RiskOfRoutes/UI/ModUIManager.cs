@@ -139,6 +139,7 @@ namespace RiskOfRoutes.UI
             Transform content = self.transform.Find("SafeArea (JUICED)/BodyArea/StatsAndChatArea/StatsContainer/Stats Body/ScrollView/Viewport/Content");
 
             if (content != null) Log.Info("Found it");
+            if (content == null || content.GetComponentInChildren<RouteMapUI>()) return;
 
             GameObject origMap = AssetManager.bundle.LoadAsset<GameObject>("RouteMapPanel");
 

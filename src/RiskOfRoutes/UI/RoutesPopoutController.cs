@@ -286,7 +286,7 @@ namespace RiskOfRoutes.UI
                         {
                             Log.Info($"\t{val}");
                         }
-                        return;
+                        continue;
                     }
 
                     rc.hgButton.onClick.AddListener(() =>

@@ -31,7 +31,6 @@ namespace SamplePlugin.StageModifiers.OtherModifiers
                         if (itemDef == DLC1Content.Items.RegeneratingScrapConsumed || itemDef == DLC2Content.Items.LowerPricedChestsConsumed || itemDef == DLC2Content.Items.TeleportOnLowHealthConsumed)
                             continue;
                         var itemCount = instance.inventory.GetItemCount(itemDef);
-                        instance.inventory.RemoveItem(itemDef, itemCount);
                         ItemDef giveDef = null;
                         if (itemDef == DLC1Content.Items.FragileDamageBonusConsumed)
                             giveDef = DLC1Content.Items.FragileDamageBonus;
@@ -52,6 +51,8 @@ namespace SamplePlugin.StageModifiers.OtherModifiers
                             }
                         }
                         RiskOfRoutes.Log.Debug($"For consumed item{itemDef} in count {itemCount} found repaired {giveDef}");
+                        if (giveDef == null) continue;
+                        instance.inventory.RemoveItem(itemDef, itemCount);
                         instance.inventory.GiveItem(giveDef, itemCount);
                         RiskOfRoutes.Log.Info("Succesfully repaired " + itemDef.name);
                     }

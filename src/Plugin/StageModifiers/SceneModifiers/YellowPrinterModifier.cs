@@ -40,7 +40,7 @@ namespace SamplePlugin.StageModifiers.SceneModifiers
                 if (def != null && def.itemIndex != ItemIndex.None)
                 {
                     ItemDef itemDef = ItemCatalog.GetItemDef(def.itemIndex);
-                    if (itemDef != null && itemDef.tags.Contains(tag))
+                    if (itemDef != null && (tag == ItemTag.Any || itemDef.tags.Contains(tag)))
                     {
                         yellowItems.Add(item);
                     }

@@ -28,7 +28,7 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
 
         public override void OnStart()
         {
-            coolDown = Run.instance.fixedTime + defaultTime;
+            coolDown = Run.instance.fixedTime + Mathf.Max(defaultTime - RiskOfRoutes.doppelStackTime.Value * (stack - 1), 60f);
             On.RoR2.Run.FixedUpdate += Run_FixedUpdate;
         }
 
@@ -122,6 +122,7 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
             };
 
             DirectorCore.instance.TrySpawnObject(directorSpawnRequest);
+            if (combatSquad) NetworkServer.Spawn(combatSquad.gameObject);
             UnityEngine.Object.Destroy(doppelgangerSpawnCard);
         }
 

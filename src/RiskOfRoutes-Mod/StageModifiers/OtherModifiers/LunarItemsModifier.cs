@@ -21,14 +21,14 @@ namespace RiskOfRoutes.StageModifiers.OtherModifiers
 
         public override void OnEnd()
         {
+            On.RoR2.UI.ItemIcon.SetItemIndex_ItemIndex_int_float -= ChangeLunarIcon;
+
             if (lunarItem == null || Run.instance == null || PlayerCharacterMasterController.instances == null || CharacterMaster.readOnlyInstancesList.Count == 0)
             {
                 Log.Error("Lunar item is null");
                 return;
             }
 
-            On.RoR2.UI.ItemIcon.SetItemIndex_ItemIndex_int_float -= ChangeLunarIcon;
-            
             foreach (var player in CharacterMaster.readOnlyInstancesList)
             {
                 if (player.playerCharacterMasterController != null && player.inventory != null)

@@ -22,7 +22,7 @@ namespace RiskOfRoutes.StageModifiers.SceneModifiers
 
             foreach (PlayerCharacterMasterController player in PlayerCharacterMasterController.instances)
             {
-                if (player.master && player.master.GetBody())
+                if (player.master && player.master.inventory)
                 {
                     player.master.inventory.RemoveItem(ModItemsManager.soulCostCurse, player.master.inventory.GetItemCount(ModItemsManager.soulCostCurse));
                 }
