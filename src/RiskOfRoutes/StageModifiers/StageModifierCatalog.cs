@@ -382,16 +382,12 @@ namespace RiskOfRoutes.StageModifiers
             foreach (var modString in _moddedLunarsStrings)
             {
                 string[] parts = modString.Split("=");
-                if (parts.Length < 3)
+                if (parts.Length < 3 || !int.TryParse(parts[2], out int tier))
                 {
                     continue;
                 }
                 string name = parts[0];
                 bool isNegative = parts[1] == "-";
-                if (!int.TryParse(parts[2], out int tier))
-                {
-                    continue;
-                }
                 moddedLunarsTierConfig.Add(new DefInfo { name = name, isNegative = isNegative, tier = (ModifierTier)tier } );
 
             }
@@ -401,16 +397,12 @@ namespace RiskOfRoutes.StageModifiers
             foreach (var modString in _moddedArtifactsStrings)
             {
                 string[] parts = modString.Split("=");
-                if (parts.Length < 3)
+                if (parts.Length < 3 || !int.TryParse(parts[2], out int tier))
                 {
                     continue;
                 }
                 string name = parts[0];
                 bool isNegative = parts[1] == "-";
-                if (!int.TryParse(parts[2], out int tier))
-                {
-                    continue;
-                }
                 moddedArtifactsTierConfig.Add(new DefInfo { name = name, isNegative = isNegative, tier = (ModifierTier)tier } );
 
             }
