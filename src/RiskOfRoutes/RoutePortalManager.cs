@@ -134,10 +134,8 @@ namespace RiskOfRoutes
 
             Log.Info("Called method onStartClient");
 
-            SyncListString temp1 = stageModifiers;
-            temp1.Callback = (SyncListString.SyncListChanged)Delegate.Remove(temp1.Callback, new SyncListString.SyncListChanged(OnModifiersChanged));
-            SyncListString temp = stageModifiers;
-            temp.Callback = (SyncListString.SyncListChanged)Delegate.Combine(temp.Callback, new SyncListString.SyncListChanged(OnModifiersChanged));
+            stageModifiers.Callback -= OnModifiersChanged;
+            stageModifiers.Callback += OnModifiersChanged;
 
             if (enabled && stageModifiers.Count > 0)
             {
@@ -571,16 +569,13 @@ namespace RiskOfRoutes
             [param: In]
             set
             {
-                bool b = value;
-                ref bool isOvalField = ref this.isOval;
-                int i = 2;
                 if (NetworkServer.localClientActive && !base.syncVarHookGuard)
                 {
                     base.syncVarHookGuard = true;
                     this.OnOvalChanged(value);
                     base.syncVarHookGuard = false;
                 }
-                base.SetSyncVar<bool>(b, ref isOvalField, (uint)i);
+                base.SetSyncVar<bool>(value, ref this.isOval, 2U);
             }
         }
 
@@ -593,16 +588,13 @@ namespace RiskOfRoutes
             [param: In]
             set
             {
-                int num = value;
-                ref int portalType = ref this.portalType;
-                int i = 4;
                 if (NetworkServer.localClientActive && !base.syncVarHookGuard)
                 {
                     base.syncVarHookGuard = true;
                     this.OnTypeChanged(value);
                     base.syncVarHookGuard = false;
                 }
-                base.SetSyncVar<int>(num, ref portalType, (uint)i);
+                base.SetSyncVar<int>(value, ref this.portalType, 4U);
             }
         }
 
