@@ -91,7 +91,6 @@ namespace RiskOfRoutes
 
             
 
-            ObjectScaleCurve objectScaleCurvePortal = routePortalPrefab.GetComponentInChildren<ObjectScaleCurve>();
             float wanderingChefScale = 1;
             float wanderingChefheight = 1;
             routePortalPrefab.name = "RoutePortal";
@@ -126,18 +125,13 @@ namespace RiskOfRoutes
             
             RoutePortalManager routePortalManager = routePortalPrefab.AddComponent<RoutePortalManager>();
 
-            Texture2D _centerTex;
             Texture2D _edgeTex;
-            _centerTex = null;
-            _edgeTex = null;
             if (RiskOfRoutes.usePortalTypeColors.Value)
             {
-                _centerTex = AssetManager.bundle.LoadAsset<Texture2D>("bwCenter");
                 _edgeTex = AssetManager.bundle.LoadAsset<Texture2D>("bwEdge");
             }
             else
             {
-                _centerTex = AssetManager.bundle.LoadAsset<Texture2D>("darkerBlueEdge");
                 _edgeTex = AssetManager.bundle.LoadAsset<Texture2D>("darkerBlueCenter");
             }
             
@@ -155,8 +149,8 @@ namespace RiskOfRoutes
 
             GenericInteraction genericInteractionPortal = routePortalPrefab.AddComponent<GenericInteraction>();
             SceneExitController sceneExitControllerPortal = routePortalPrefab.AddComponent<SceneExitController>();
-            GenericDisplayNameProvider genericDisplayNameProviderPortal = routePortalPrefab.AddComponent<GenericDisplayNameProvider>();
-            GenericInspectInfoProvider genericInspectInfoProviderPortal = routePortalPrefab.AddComponent<GenericInspectInfoProvider>();
+            routePortalPrefab.AddComponent<GenericDisplayNameProvider>();
+            routePortalPrefab.AddComponent<GenericInspectInfoProvider>();
             routePortalManager.genericInteraction = genericInteractionPortal;
             routePortalManager.sceneExitController = sceneExitControllerPortal;
             genericInteractionPortal.contextToken = Language.GetString("ENTER_ROUTE_PORTAL");
@@ -172,7 +166,7 @@ namespace RiskOfRoutes
             Transform _displayPivot = _seerClone.transform.Find("Model").Find("DisplayPivot");
 
             Transform _portalModel = _displayPivot.Find("PortalActiveDisplay");
-            if (!!_portalModel) 
+            if (_portalModel) 
             {
                 
                 GameObject _bubbleHolder = new GameObject("IconBubblePrefab");
@@ -557,7 +551,7 @@ namespace RiskOfRoutes
             }
 
             RuleChoiceController ruleChoiceControllerCopy = _popoutChoice.GetComponent<RuleChoiceController>();
-            global::RiskOfRoutes.UI.PopoutChoiceController popoutChoiceController = _popoutChoice.AddComponent<global::RiskOfRoutes.UI.PopoutChoiceController>();
+            PopoutChoiceController popoutChoiceController = _popoutChoice.AddComponent<PopoutChoiceController>();
             if (ruleChoiceControllerCopy != null)
             {
                 
@@ -596,10 +590,6 @@ namespace RiskOfRoutes
             cleaverGhost.transform.SetParent(chefPrefab.transform, false);
             wok.transform.SetParent(chefPrefab.transform, false);
             lunarTable.transform.SetParent(chefPrefab.transform, false);
-            steak1.transform.localPosition = new Vector3(0f, 0f, 0f);
-            steak1.transform.rotation = Quaternion.Euler(new Vector3(0, 0f, 0f));
-            steak1.transform.localScale = new Vector3(0f, 0f, 0f);
-      
             steak1.transform.localPosition = new Vector3(0.806f, -0.061f, 1.474f);
             steak1.transform.localRotation = Quaternion.Euler(272.0293f, 356.7472f, 66.6001f);
             steak1.transform.localScale = new Vector3(0.4f, 0.4f, 0.4f);

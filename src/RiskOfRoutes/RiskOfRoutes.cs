@@ -205,8 +205,7 @@ namespace RiskOfRoutes
             MysteryArtifact.InitializeArtifact();
             RoutesExpansion.InitializeExpansion(CentralNetworkObject);
             SoulCostController.Initialize();
-            Sprite modIcon = AssetManager.modIcon;
-            ModSettingsManager.SetModIcon(modIcon);
+            ModSettingsManager.SetModIcon(AssetManager.modIcon);
             ModSettingsManager.SetModDescription("Risk Of Routes. Mod that adds routing system and run map to the game.");
             ModItemsManager.InitializeItems();
         }
@@ -608,7 +607,6 @@ namespace RiskOfRoutes
         private static void AddToStats(On.RoR2.UI.GameEndReportPanelController.orig_SetDisplayData orig, RoR2.UI.GameEndReportPanelController self, RoR2.UI.GameEndReportPanelController.DisplayData newDisplayData)
         {
             orig.Invoke(self, newDisplayData);
-            GameObject equipment = self.gameObject;
             Transform content = self.transform.Find("SafeArea (JUICED)/BodyArea/StatsAndChatArea/StatsContainer/Stats Body/ScrollView/Viewport/Content");
             if (content != null)
                 Log.Info("Found it");

@@ -204,12 +204,11 @@ namespace RiskOfRoutes
         {
             if (!name.Contains("Route")) return;
 
-            GameObject gameObject = this.gameObject;
-            Transform portalCenterTransform = gameObject.transform.Find("PortalCenter");
+            Transform portalCenterTransform = transform.Find("PortalCenter");
             if (portalCenterTransform == null)
                 Log.Error("Portal center is null");
-            Transform donutTransform = portalCenterTransform.transform.Find("Donut");
-            Transform quadTransform = portalCenterTransform.transform.Find("Quad");
+            Transform donutTransform = portalCenterTransform.Find("Donut");
+            Transform quadTransform = portalCenterTransform.Find("Quad");
 
             Renderer donutRenderer = donutTransform.GetComponent<Renderer>();
             Renderer quadRenderer = quadTransform.GetComponent<Renderer>();
@@ -345,8 +344,8 @@ namespace RiskOfRoutes
                 // Compute arc position
                 float angleStep = 20f;
                 float angleRad = (angleStep * i) * Mathf.Deg2Rad; // Convert to radians
-                float x = -(Mathf.Cos(angleRad) * (radius) / 1f);
-                float y = Mathf.Sin(angleRad) * (radius) / 1f;  // 20 spacing per icon
+                float x = -(Mathf.Cos(angleRad) * radius);
+                float y = Mathf.Sin(angleRad) * radius;  // 20 spacing per icon
                 iconBubble.transform.localPosition = new Vector3(x, y, 0f);
 
                 var activeDisplay = iconBubble.transform.Find("PortalActiveDisplay");
@@ -458,7 +457,7 @@ namespace RiskOfRoutes
                 {
                     string[] parts = item.Split('=');
                     SamplePlugin.StageModifierDirector.instance.reservedModifiers.Add(
-                        new global::SamplePlugin.ModifierSync()
+                        new SamplePlugin.ModifierSync()
                         {
                             name = parts[0],
                             stack = int.Parse(parts[1]),
@@ -525,7 +524,7 @@ namespace RiskOfRoutes
                 {
                     string[] parts = item.Split('=');
                     SamplePlugin.StageModifierDirector.instance.reservedModifiers.Add(
-                        new global::SamplePlugin.ModifierSync()
+                        new SamplePlugin.ModifierSync()
                         {
                             name = parts[0],
                             stack = int.Parse(parts[1]),

@@ -245,8 +245,6 @@ public class StageModifierDirector : NetworkBehaviour
 
             modifier.OnStart();
         }
-
-        var currentScene = SceneCatalog.GetSceneDefForCurrentScene();
     }
 
     private void Stage_onServerStageComplete(Stage obj)
@@ -351,7 +349,7 @@ public class StageModifierDirector : NetworkBehaviour
             bannedModifiersRun.Add(bannedArtifact);
         }
 
-        foreach (var bannedModifier in RiskOfRoutes.RiskOfRoutes.bannedModifierDefs)
+        foreach (var bannedModifier in bannedModifiers)
         {
             bannedModifiersRun.Add(bannedModifier);
         }
@@ -636,9 +634,8 @@ public class StageModifierDirector : NetworkBehaviour
             }
         }
 
-        var additionalNegative = config.negative;
         List<ModifierDef> newModifersOnly = new List<ModifierDef>();
-        foreach (var pair in additionalNegative)
+        foreach (var pair in config.negative)
         {
             for (int i = 0; i < pair.Value; i++)
             {

@@ -401,8 +401,8 @@ public class RouteMapUI : MonoBehaviour
         {
             var portalType = prevVisited[n];
 
-            float fractionRaw = ((float)n + 1);
-            float splits = (float)(1 + prevVisited.Count);
+            float fractionRaw = n + 1;
+            float splits = 1 + prevVisited.Count;
             
             var visitedNode = Instantiate(nodePrefab, nodesContainer);
             var rectTransform = visitedNode.GetComponent<RectTransform>();

@@ -153,15 +153,13 @@ namespace RiskOfRoutes
             if (!NetworkServer.active || SceneManager.GetActiveScene().name != "bazaar") return;
             SceneIndex destinationSceneIndex = (SceneIndex)self.targetSceneDefIndex;
             GameObject shopPortalObject = null;
-            SceneExitController sceneExit = null;
             var sceneExits = GameObject.FindObjectsOfType<SceneExitController>(true);
             foreach (SceneExitController sceneExitController in sceneExits)
             {
                 if (sceneExitController.gameObject.name.Contains("Shop"))
                 {
                     shopPortalObject = sceneExitController.gameObject;
-                    sceneExit = sceneExitController;
-                    sceneExit.useRunNextStageScene = true;
+                    sceneExitController.useRunNextStageScene = true;
                     Log.Info("UpdateShopExitDestination: Found shop portal with name " + sceneExitController.gameObject.name);
                     break;
                 }
@@ -552,7 +550,7 @@ namespace RiskOfRoutes
 
                 RouteNode childRouteNode = availableNodes[childIndex];
 
-                SceneDef selectedStage = new SceneDef();
+                SceneDef selectedStage;
 
                 // Finally try to select portal index
                 if (RiskOfRoutes.useUniqueDestinations.Value)
@@ -619,7 +617,6 @@ namespace RiskOfRoutes
                 {
                     routePortalObject.transform.rotation = Quaternion.LookRotation(position2);
                 }
-                Vector3 right = routePortalObject.transform.right;
                 SamplePlugin.StageModifierDirector.instance.AddRoutePortalInstance(routePortalObject);
             }
         }

@@ -55,9 +55,7 @@ namespace RiskOfRoutes.Items
 
             Log.Info("Dropping false son reward");
 
-            float num = 180f;
             Vector3 vector = Quaternion.AngleAxis(UnityEngine.Random.Range(0, 360), Vector3.up) * (Vector3.up * 40f + Vector3.forward * 5f);
-            Quaternion quaternion = Quaternion.AngleAxis(num, Vector3.up);
             Vector3 position = self.cachedDeathPosition + self.rewardOffset;
             PickupDropletController.CreatePickupDroplet(new GenericPickupController.CreatePickupInfo
             {

@@ -685,7 +685,7 @@ namespace RiskOfRoutes.StageModifiers
 
             ModifierDef artifactDef = null;
             Func<bool> artifactCheck = name == "TeamDeath" ? // Was having a bug with artifact of death when remote client doesn't have it enabled
-                    (Func<bool>)(() => SamplePlugin.StageModifierDirector.instance?.CheckArtifactOfDeathAvailable() ?? false) : 
+                    () => SamplePlugin.StageModifierDirector.instance?.CheckArtifactOfDeathAvailable() ?? false : 
                     () => SamplePlugin.StageModifierDirector.instance?.CheckArtifactAvailable(name) ?? false;
 
             if (StageModifierCatalog.artifactTiers.TryGetValue(artDef.cachedName, out var info))
@@ -1159,23 +1159,19 @@ namespace RiskOfRoutes.StageModifiers
 
         public static ModifierDef SelectModifier(HashSet<string> banned, RoutePortalType portalType, ModifierTier tier, List<string> typePool)
         {
-            List<string> pool = typePool;
-
-
-
-            if (pool.Count == 0) 
+            if (typePool.Count == 0) 
             {
                 Log.Warning($"{nameof(SelectModifier)}: Couldnt get pool for portal type - {portalType}");
             }
             else
             {
-                Log.Info($"{nameof(SelectModifier)}: {portalType} - Got pool with {pool.Count} modifiers");
+                Log.Info($"{nameof(SelectModifier)}: {portalType} - Got pool with {typePool.Count} modifiers");
             }
 
             var selection = new WeightedSelection<ModifierDef>();
 
 
-            foreach (var _name in pool)
+            foreach (var _name in typePool)
             {
                 if (banned.Contains(_name)) continue;
 
@@ -1200,9 +1196,7 @@ namespace RiskOfRoutes.StageModifiers
 
             if (selection.Count > 0)
             {
-                ModifierDef res = selection.Evaluate(Run.instance.stageRng.nextNormalizedFloat);
-                
-                return res;
+                return selection.Evaluate(Run.instance.stageRng.nextNormalizedFloat);
 
             }
             else

@@ -158,10 +158,8 @@ namespace RiskOfRoutes.Helpers
             if (!RiskOfRoutes.allowDebug.Value || !NetworkServer.active) return;
             int currentFloor = StageModifierDirector.instance.currentNode.y;
             Log.Info($"Creating new route map");
-            var newRouteMap = StageModifierDirector.instance.routeMap;
-            newRouteMap = new RouteMap(Run.instance.runRNG);
-            var newNode = StageModifierDirector.instance.currentNode;
-            newNode = newRouteMap.GetRandomNodeOnFloor(currentFloor, Run.instance.stageRng);
+            var newRouteMap = new RouteMap(Run.instance.runRNG);
+            var newNode = newRouteMap.GetRandomNodeOnFloor(currentFloor, Run.instance.stageRng);
 
             newNode.visited = true;
             Log.Info($"Current:{newNode.x},{newNode.y} that has {newNode.GetPaths(false).Count} paths");
@@ -214,8 +212,7 @@ namespace RiskOfRoutes.Helpers
         static void CCGetConfigBanned(ConCommandArgs args)
         {
             Log.Info($"Banned in config: ");
-            var toString = string.Join(", ", RiskOfRoutes.bannedModifierDefs);
-            Log.Info($"{toString}");
+            Log.Info(string.Join(", ", RiskOfRoutes.bannedModifierDefs));
         }
 
         [ConCommand(commandName = "printerPool", flags = ConVarFlags.ExecuteOnServer, helpText = "Get printers info")]
@@ -555,7 +552,6 @@ namespace RiskOfRoutes.Helpers
             if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
-            Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
             var def = LegacyResourcesAPI.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscColossusPortal");
             if (!def)
             {
@@ -570,7 +566,7 @@ namespace RiskOfRoutes.Helpers
                 placementMode = DirectorPlacementRule.PlacementMode.Direct,
                 position = spawnLocation
             };
-            GameObject spawnedInstance = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
+            DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
         }
 
         [ConCommand(commandName = "mount", flags = ConVarFlags.ExecuteOnServer)]
@@ -580,9 +576,7 @@ namespace RiskOfRoutes.Helpers
             if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
-            Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
-            var def = LegacyResourcesAPI.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscColossusPortal");
-            def = Addressables.LoadAssetAsync<SpawnCard>("RoR2/Base/ShrineBoss/iscShrineBoss.asset").WaitForCompletion();
+            var def = Addressables.LoadAssetAsync<SpawnCard>("RoR2/Base/ShrineBoss/iscShrineBoss.asset").WaitForCompletion();
             if (!def)
             {
                 return;
@@ -592,7 +586,7 @@ namespace RiskOfRoutes.Helpers
                 placementMode = DirectorPlacementRule.PlacementMode.Direct,
                 position = spawnLocation
             };
-            GameObject spawnedInstance = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
+            DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
             Log.Info($"Mount availalbe:{StageModifierDirector.instance?.CheckMountainShrine()}");
         }
 
@@ -603,7 +597,6 @@ namespace RiskOfRoutes.Helpers
             if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
-            Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
             var def = LegacyResourcesAPI.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscShopPortal");
             if (!def)
             {
@@ -618,7 +611,7 @@ namespace RiskOfRoutes.Helpers
                 placementMode = DirectorPlacementRule.PlacementMode.Direct,
                 position = spawnLocation
             };
-            GameObject spawnedInstance = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
+            DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
         }
 
         [ConCommand(commandName = "virtualportal", flags = ConVarFlags.ExecuteOnServer)]
@@ -628,7 +621,6 @@ namespace RiskOfRoutes.Helpers
             if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
-            Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
             var def = LegacyResourcesAPI.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscHardwareProgPortal_Haunt");
             if (!def)
             {
@@ -643,7 +635,7 @@ namespace RiskOfRoutes.Helpers
                 placementMode = DirectorPlacementRule.PlacementMode.Direct,
                 position = spawnLocation
             };
-            GameObject spawnedInstance = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
+            DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
         }
         [ConCommand(commandName = "goldportal", flags = ConVarFlags.ExecuteOnServer)]
         static void CCSpawnGoldPortal(ConCommandArgs args)
@@ -652,7 +644,6 @@ namespace RiskOfRoutes.Helpers
             if (!args.senderMaster || !args.senderMaster.GetBody()) return;
             var characterBody = args.senderMaster.GetBody();
             Vector3 spawnLocation = characterBody.transform.position + characterBody.transform.forward * 5;
-            Quaternion spawnRotation = Quaternion.LookRotation(-characterBody.transform.forward);
             var def = LegacyResourcesAPI.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscGoldshoresPortal");
             if (!def)
             {
@@ -667,7 +658,7 @@ namespace RiskOfRoutes.Helpers
                 placementMode = DirectorPlacementRule.PlacementMode.Direct,
                 position = spawnLocation
             };
-            GameObject spawnedInstance = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
+            DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
         }
         [ConCommand(commandName = "fing", flags = ConVarFlags.ExecuteOnServer)]
         static void CCFindShopPortal(ConCommandArgs args)

@@ -63,9 +63,6 @@ namespace RiskOfRoutes.UI
 
             var _manager = self.gameObject.AddComponent<ModUIManager>();
 
-            RoR2.UI.HUD hudRef = self;
-
-
             Transform contextNotification = self.transform.Find("MainContainer/MainUIArea/SpringCanvas/RightCluster/ContextNotification");
             if (contextNotification != null)
             {
@@ -91,7 +88,7 @@ namespace RiskOfRoutes.UI
 
             if (routePortalPanel != null)
             {
-                routePortalPanel.transform.SetParent(hudRef.mainContainer.transform, false);
+                routePortalPanel.transform.SetParent(self.mainContainer.transform, false);
             } else Log.Error("Route portal panel is null");
 
             if (routeMapPanel != null)
@@ -100,7 +97,7 @@ namespace RiskOfRoutes.UI
                 routeMapPanel.SetActive(false);
 
                 //# mimic scoreboard
-                UIJuice scoreboardPanelJuicer = hudRef.scoreboardPanel.GetComponent<UIJuice>();
+                UIJuice scoreboardPanelJuicer = self.scoreboardPanel.GetComponent<UIJuice>();
 
                 UIJuice juicer = routeMapPanel.AddComponent<UIJuice>();
 
@@ -120,7 +117,7 @@ namespace RiskOfRoutes.UI
                     juicer.canvasGroup = canvasGroup;
                 }
 
-                routeMapPanel.transform.SetParent(hudRef.mainContainer.transform, false);
+                routeMapPanel.transform.SetParent(self.mainContainer.transform, false);
             }
 
             routePortalPanel.SetActive(false);
@@ -132,8 +129,6 @@ namespace RiskOfRoutes.UI
         private static void AddMapToStats(On.RoR2.UI.GameEndReportPanelController.orig_SetDisplayData orig, RoR2.UI.GameEndReportPanelController self, RoR2.UI.GameEndReportPanelController.DisplayData newDisplayData)
         {
             orig(self, newDisplayData);
-
-            GameObject panel = self.gameObject;
 
             // statscontainer/Stats Body scrollview/Viewport/Content/Top Row
             Transform content = self.transform.Find("SafeArea (JUICED)/BodyArea/StatsAndChatArea/StatsContainer/Stats Body/ScrollView/Viewport/Content");
@@ -288,9 +283,8 @@ namespace RiskOfRoutes.UI
 
                 //see source of artifact for this
                 TooltipProvider provider = modIconObj.AddComponent<TooltipProvider>();
-                var decDef = StageModifierCatalog.FindModifier(mod.name);
-                provider.titleToken = Language.GetString(decDef.nameToken);
-                provider.bodyToken = StageModifierCatalog.GetModifierDescriptionFormatted(mod, decDef);
+                provider.titleToken = Language.GetString(def.nameToken);
+                provider.bodyToken = StageModifierCatalog.GetModifierDescriptionFormatted(mod, def);
                 provider.titleColor = new Color(0.9647059f, 0.3529412f, 0.22745098f);
 
                 if (controller.panelObject && !controller.panelObject.activeSelf)
@@ -555,9 +549,7 @@ namespace RiskOfRoutes.UI
 
 
 
-            string mergedString = "";
-
-            textToChange.text = mergedString + (addedPos ? posText : "") + (addedNeg ? negText : "");
+            textToChange.text = (addedPos ? posText : "") + (addedNeg ? negText : "");
 
             OnRoutePortalPanelUpdated?.Invoke(routePortalPanel, mg);
 
@@ -593,7 +585,7 @@ namespace RiskOfRoutes.UI
             if (routePortalPanel == null || routeMapPanel == null)
                 return;
 
-            if ((bool)!Run.instance)
+            if (!Run.instance)
                 return;
 
             if (!Run.instance.IsExpansionEnabled(RoutesExpansion.routesExpansion))

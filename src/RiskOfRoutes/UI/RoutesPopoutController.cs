@@ -166,15 +166,13 @@ namespace RiskOfRoutes.UI
             foreach (DefInfo info in moddedList)
             {
                 string sign = info.isNegative ? "-" : "+";
-                int num = (int)info.tier;
-                configList.Add($"{info.name}={sign}={num}");
+                configList.Add($"{info.name}={sign}={(int)info.tier}");
             }
             return string.Join(",", configList);
         }
 
         public void Populate()
         {
-            var defList = this.defList;
             foreach (DefInfo def in defList)
             {
                 if (def == null)
@@ -193,11 +191,6 @@ namespace RiskOfRoutes.UI
                 rc.isNegative = def.isNegative;
 
                 CheckboxState enabled = (CheckboxState)(this.checkboxShowInfo ? (int)rc.GetEnabledState() : 6);
-
-                GameObject checkbox = null;
-                checkbox = rc.checkboxStates[0];
-
-                var image = checkbox.transform.Find("Checkbox/CheckboxImage");
 
                 CheckboxState[] defaultArray = new CheckboxState[]
                 {

@@ -41,7 +41,7 @@ namespace SamplePlugin.StageModifiers.CombatModifiers
                     var tier = value[i];
                     if (tier == null) continue;
                     if (tier.costMultiplier == 1f) continue;
-                    float icomplete = (float)((1f - defaultPercent) - ((stack - 1) * RiskOfRoutes.RiskOfRoutes.elitesStackPercent.Value / 100f));
+                    float icomplete = (1f - defaultPercent) - ((stack - 1) * RiskOfRoutes.RiskOfRoutes.elitesStackPercent.Value / 100f);
 
                     RiskOfRoutes.Log.Info($"Cost for elite tier {tier} lowered by {(stack - 1) * RiskOfRoutes.RiskOfRoutes.elitesStackPercent.Value / 100f}: {tier.costMultiplier}->{tier.costMultiplier * icomplete}");
                     tierAndInitialPrice.Add(tier, tier.costMultiplier);
