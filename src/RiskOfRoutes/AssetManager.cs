@@ -649,7 +649,7 @@ namespace RiskOfRoutes
             routePortalSpawncard.sendOverNetwork = true;
             routePortalSpawncard.hullSize = HullClassification.Human;
             routePortalSpawncard.nodeGraphType = MapNodeGroup.GraphType.Ground;
-            routePortalSpawncard.requiredFlags = 0;
+            routePortalSpawncard.requiredFlags = NodeFlags.None;
             routePortalSpawncard.forbiddenFlags = NodeFlags.NoShrineSpawn;
             routePortalSpawncard.directorCreditCost = 0;
             routePortalSpawncard.occupyPosition = true;

@@ -143,7 +143,7 @@ namespace RiskOfRoutes.UI
                     if (checkboxShowInfo)
                         rc.currentIndex = banList.Contains(rc.defName) ? CheckboxState.DefaultDisabled : rc.GetEnabledState();
                     else
-                        rc.currentIndex = (CheckboxState)(banList.Contains(rc.defName) ? 7 : 6);
+                        rc.currentIndex = banList.Contains(rc.defName) ? CheckboxState.DefaultDisabled : CheckboxState.DefaultEnabled;
                 }
                 else
                 {
@@ -190,7 +190,7 @@ namespace RiskOfRoutes.UI
                 rc.tier = def.tier;
                 rc.isNegative = def.isNegative;
 
-                CheckboxState enabled = (CheckboxState)(this.checkboxShowInfo ? (int)rc.GetEnabledState() : 6);
+                CheckboxState enabled = this.checkboxShowInfo ? rc.GetEnabledState() : CheckboxState.DefaultEnabled;
 
                 CheckboxState[] defaultArray = new CheckboxState[]
                 {
