@@ -20,10 +20,10 @@ namespace RiskOfRoutes
 			orig(self, cost, stringBuilder, forWorldDisplay, includeColor);
 			if (SamplePlugin.StageModifierDirector.instance && SamplePlugin.StageModifierDirector.instance.IsModifierActive("SoulCost"))
 			{
-				int stage = SamplePlugin.StageModifierDirector.instance.cursePerStack;
+				int stack = SamplePlugin.StageModifierDirector.instance.cursePerStack;
 				if (self == CostTypeCatalog.GetCostTypeDef(CostTypeIndex.Money))
 				{
-					stringBuilder.AppendLine(string.Format("<style=cShrine> + {0}% {1}</style>", 3 + (stage - 1) * Mathf.Min(RiskOfRoutes.soulCostStackPercent.Value, 25), Language.GetString("SOUL")));
+					stringBuilder.AppendLine(string.Format("<style=cShrine> + {0}% {1}</style>", 3 + (stack - 1) * Mathf.Min(RiskOfRoutes.soulCostStackPercent.Value, 25), Language.GetString("SOUL")));
 				}
 			}
 		}
@@ -37,8 +37,8 @@ namespace RiskOfRoutes
 					int soulCost = sender.inventory.GetItemCountPermanent(ModItemsManager.soulCostCurse);
 					if (soulCost > 0)
 					{
-						int stage = SamplePlugin.StageModifierDirector.instance.cursePerStack;
-						float healthCostPerSoul = 0.03f + (stage - 1) * (Mathf.Min(RiskOfRoutes.soulCostStackPercent.Value / 100f, 0.25f));
+						int stack = SamplePlugin.StageModifierDirector.instance.cursePerStack;
+						float healthCostPerSoul = 0.03f + (stack - 1) * (Mathf.Min(RiskOfRoutes.soulCostStackPercent.Value / 100f, 0.25f));
 						
 						float healthTaken = soulCost * healthCostPerSoul;
 						

@@ -91,10 +91,10 @@ namespace RiskOfRoutes
 
             
 
-            float wanderingChefScale = 1;
-            float wanderingChefheight = 1;
+            float portalScale = 1;
+            float portalHeight = 1;
             routePortalPrefab.name = "RoutePortal";
-            routePortalPrefab.transform.localScale = new Vector3(wanderingChefScale, wanderingChefheight, wanderingChefScale);
+            routePortalPrefab.transform.localScale = new Vector3(portalScale, portalHeight, portalScale);
             Transform _portalCenter = routePortalPrefab.transform.Find("PortalCenter");
             if (_portalCenter != null)
             {
@@ -487,26 +487,26 @@ namespace RiskOfRoutes
                 if (j == 1) _chosenColor = new Color(1f, 122/ 255f, 122/255f); // red color
                 for (int i = 1; i <= 3; i++)
                 {
-                    Transform _tierChecbox = GameObject.Instantiate(_ruleChoiceCheckbox, _popoutChoice.transform);
+                    Transform _tierCheckbox = GameObject.Instantiate(_ruleChoiceCheckbox, _popoutChoice.transform);
 
-                    Transform _findHighlight = _tierChecbox.transform.Find("Highlight");
+                    Transform _findHighlight = _tierCheckbox.transform.Find("Highlight");
                     if (_findHighlight != null)
                     {
                         Image _img = _findHighlight.GetComponent<Image>();
                         if (_img != null) _img.color = _chosenColor;
                     }
 
-                    Transform _findCheckbox = _tierChecbox.transform.Find("Checkbox/CheckboxImage");
+                    Transform _findCheckbox = _tierCheckbox.transform.Find("Checkbox/CheckboxImage");
                     if (_findCheckbox != null)
                     {
                         Image _img = _findCheckbox.GetComponent<Image>();
                         if (_img != null) _img.color = _chosenColor;
                     }
                     
-                    _tierChecbox.name = string.Format("{0}_Tier{1}", (j == 1 ? "Negative" : "Positive"), i);    
+                    _tierCheckbox.name = string.Format("{0}_Tier{1}", (j == 1 ? "Negative" : "Positive"), i);    
                     if (_voteLabel != null)
                     {
-                        Transform _voteScreenheader = GameObject.Instantiate(_voteLabel, _tierChecbox.transform);
+                        Transform _voteScreenheader = GameObject.Instantiate(_voteLabel, _tierCheckbox.transform);
 
 
                         if (_voteScreenheader != null)
@@ -524,7 +524,7 @@ namespace RiskOfRoutes
                         
                     }
                     
-                    _replacementOrder.Add(_tierChecbox.gameObject);
+                    _replacementOrder.Add(_tierCheckbox.gameObject);
                 }
             }
             Transform _defaultEnabled = GameObject.Instantiate(_ruleChoiceCheckbox, _popoutChoice.transform);

@@ -216,8 +216,8 @@ namespace RiskOfRoutes
                 if (StageModifierCatalog.AllDefs.ContainsKey(def))
                     bannedModifierDefs.Add(def);
             }
-            var bannedArtifactketList = bannedArtifactConfig.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
-            foreach (var def in bannedArtifactketList) {
+            var bannedArtifactList = bannedArtifactConfig.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
+            foreach (var def in bannedArtifactList) {
                 Log.Info("\t" + def);
                 if (ArtifactCatalog.FindArtifactDef(def) != null)
                     bannedArtifactDefs.Add(def);
@@ -238,8 +238,8 @@ namespace RiskOfRoutes
                     bannedEnemyItems.Add(name);
                 }
             }
-            var bannedLunarDefs = bannedLunarConfig.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
-            foreach (var name in bannedLunarDefs) {
+            var bannedLunarList = bannedLunarConfig.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
+            foreach (var name in bannedLunarList) {
                 if (ItemCatalog.FindItemIndex(name) != ItemIndex.None) {
                     RiskOfRoutes.bannedLunarDefs.Add(name);
                 }
@@ -536,11 +536,11 @@ namespace RiskOfRoutes
             if (type == "vanillaArtifacts")
             {
                 foreach (var key in StageModifierCatalog.artifactTiers.Keys) {
-                    var ite = new DefInfo(ArtifactCatalog.FindArtifactDef(key));
+                    var defInfo = new DefInfo(ArtifactCatalog.FindArtifactDef(key));
                     ModifierInfo modifierInfo = StageModifierCatalog.artifactTiers[key];
-                    ite.tier = (ModifierTier)modifierInfo.tier;
-                    ite.isNegative = modifierInfo.isNegative;
-                    defList.Add(ite);
+                    defInfo.tier = (ModifierTier)modifierInfo.tier;
+                    defInfo.isNegative = modifierInfo.isNegative;
+                    defList.Add(defInfo);
                 }
                 banList = bannedArtifactDefs;
                 configString = bannedArtifactConfig;
@@ -550,10 +550,10 @@ namespace RiskOfRoutes
             }
             if (type == "moddedArtifacts")
             {
-                foreach (var ite in ArtifactCatalog.artifactDefs)
+                foreach (var artifactDef in ArtifactCatalog.artifactDefs)
                 {
-                    if (!StageModifierCatalog.artifactTiers.Keys.Contains(ite.cachedName))
-                        defList.Add(new DefInfo(ite));
+                    if (!StageModifierCatalog.artifactTiers.Keys.Contains(artifactDef.cachedName))
+                        defList.Add(new DefInfo(artifactDef));
                 }
                 banList = bannedArtifactDefs;
                 configString = bannedArtifactConfig;
@@ -565,11 +565,11 @@ namespace RiskOfRoutes
             {
                 foreach (var key in StageModifierCatalog.lunarItemTiers.Keys)
                 {
-                    var ite = new DefInfo(ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex(key)));
+                    var defInfo = new DefInfo(ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex(key)));
                     ModifierInfo modifierInfo = StageModifierCatalog.lunarItemTiers[key];
-                    ite.tier = (ModifierTier)modifierInfo.tier;
-                    ite.isNegative = modifierInfo.isNegative;
-                    defList.Add(ite);
+                    defInfo.tier = (ModifierTier)modifierInfo.tier;
+                    defInfo.isNegative = modifierInfo.isNegative;
+                    defList.Add(defInfo);
                 }
                 banList = bannedLunarDefs;
                 configString = bannedLunarConfig;
@@ -580,10 +580,10 @@ namespace RiskOfRoutes
             }
             if (type == "moddedLunar")
             {
-                foreach (var ite in StageModifierCatalog.lunarRegisteredDefs)
+                foreach (var itemDef in StageModifierCatalog.lunarRegisteredDefs)
                 {
-                    if (!StageModifierCatalog.lunarItemTiers.Keys.Contains(ite.name))
-                        defList.Add(new DefInfo(ite));
+                    if (!StageModifierCatalog.lunarItemTiers.Keys.Contains(itemDef.name))
+                        defList.Add(new DefInfo(itemDef));
                 }
                 banList = bannedLunarDefs;
                 configString = bannedLunarConfig;

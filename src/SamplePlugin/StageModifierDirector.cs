@@ -583,22 +583,22 @@ public class StageModifierDirector : NetworkBehaviour
                     modifier.name == "FoodRelatedPrinterModifier")
                 {
                     Log.Info($"{nameof(GetNextStageModifiers)}: got printer modifier");
-                    List<string> pooltemp = StageModifierCatalog.damageItems;
+                    List<string> itemPool = StageModifierCatalog.damageItems;
                         
                     if(modifier.name == "DamagePrinterModifier"){
-                        pooltemp = StageModifierCatalog.damageItems;
+                        itemPool = StageModifierCatalog.damageItems;
                     }else if(modifier.name == "HealingPrinterModifier"){
-                        pooltemp = StageModifierCatalog.healingItems;
+                        itemPool = StageModifierCatalog.healingItems;
                     }else if(modifier.name == "UtilityPrinterModifier"){
-                        pooltemp = StageModifierCatalog.utilityItems;
+                        itemPool = StageModifierCatalog.utilityItems;
                     }else if(modifier.name == "FoodRelatedPrinterModifier"){
-                        pooltemp = StageModifierCatalog.foodRelatedItems;
+                        itemPool = StageModifierCatalog.foodRelatedItems;
                     }
                         
                     // we need to get stack for each item individually, since number of items is defined by the stack
                     for (int j = 0; j < stack; j++)
                     {
-                        var item = StageModifierCatalog.SelectModifier(banned, portalManager.routeNode.portalType, ModifierTier.Tier1, pooltemp);
+                        var item = StageModifierCatalog.SelectModifier(banned, portalManager.routeNode.portalType, ModifierTier.Tier1, itemPool);
                         if (item == null)
                         {
                             Log.Error($"{nameof(GetNextStageModifiers)}: got null printer modifier from item pool");
@@ -634,7 +634,7 @@ public class StageModifierDirector : NetworkBehaviour
             }
         }
 
-        List<ModifierDef> newModifersOnly = new List<ModifierDef>();
+        List<ModifierDef> newModifiersOnly = new List<ModifierDef>();
         foreach (var pair in config.negative)
         {
             for (int i = 0; i < pair.Value; i++)
@@ -650,8 +650,8 @@ public class StageModifierDirector : NetworkBehaviour
                 {
 
                     Log.Info($"Enemy item stack: {stack}");
-                    List<string> pooltemp = StageModifierCatalog.GetPool(portalManager.routeNode.portalType, true, true);
-                    modifier = StageModifierCatalog.SelectModifier(banned, portalManager.routeNode.portalType, pair.Key, pooltemp);
+                    List<string> itemPool = StageModifierCatalog.GetPool(portalManager.routeNode.portalType, true, true);
+                    modifier = StageModifierCatalog.SelectModifier(banned, portalManager.routeNode.portalType, pair.Key, itemPool);
                     if (modifier == null)
                     {
                         Log.Error($"{nameof(GetNextStageModifiers)}: Item is null");
@@ -673,7 +673,7 @@ public class StageModifierDirector : NetworkBehaviour
                 else
                 {
                     selectedStageModifiers.Add(modifier.name, stack);
-                    newModifersOnly.Add(modifier);
+                    newModifiersOnly.Add(modifier);
                 }
             }
         }
@@ -684,7 +684,7 @@ public class StageModifierDirector : NetworkBehaviour
         if (curseAdd > 0)
             Log.Info($"{nameof(GetNextStageModifiers)}: Adding {curseAdd} punishment stacks");
 
-        var stackableNegatives = newModifersOnly.Where(s => s.isStackable);
+        var stackableNegatives = newModifiersOnly.Where(s => s.isStackable);
         if (curseAdd > 0)
         {
             if (stackableNegatives.Count() == 0)

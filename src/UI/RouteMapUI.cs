@@ -95,7 +95,7 @@ public class RouteMapUI : MonoBehaviour
             ((Run.instance.GetRunStopwatch() - StageModifierDirector.instance.stageEnterTime)
              / (StageModifierDirector.instance.punishmentTime * 60) % 1);
 
-        var xFrom1 = (int)((Run.instance.GetRunStopwatch() - StageModifierDirector.instance.stageEnterTime)
+        var punishments = (int)((Run.instance.GetRunStopwatch() - StageModifierDirector.instance.stageEnterTime)
                            / (StageModifierDirector.instance.punishmentTime * 60));
         
 
@@ -105,8 +105,8 @@ public class RouteMapUI : MonoBehaviour
         barImageHorizontal.color = RiskOfRoutes.punishmentBarColor.Value;
         barImageVertical.color = RiskOfRoutes.punishmentBarColor.Value;
 
-        var tooltipProviders = new Image[] { barImageHorizontal, barImageVertical };
-        foreach (var barImage in tooltipProviders)
+        var barImages = new Image[] { barImageHorizontal, barImageVertical };
+        foreach (var barImage in barImages)
         {
             var tooltip = barImage.GetComponent<TooltipProvider>();
             if (tooltip == null)
@@ -137,7 +137,7 @@ public class RouteMapUI : MonoBehaviour
                 return;
             }
 
-            tooltip.titleToken = Language.GetStringFormatted("PUNISHMENT_VALUE_NAME", xFrom1);
+            tooltip.titleToken = Language.GetStringFormatted("PUNISHMENT_VALUE_NAME", punishments);
             tooltip.bodyToken = "PUNISHMENT_VALUE_DESCRIPTION";
             tooltip.titleColor = RiskOfRoutes.punishmentBarColor.Value;
             var tmp = label.GetComponent<TextMeshProUGUI>();
@@ -149,11 +149,11 @@ public class RouteMapUI : MonoBehaviour
 
             if (label == labelVertical)
             {
-                tmp.text = $"{xFrom1}";
+                tmp.text = $"{punishments}";
                 continue;
             }
 
-            tmp.text = Language.GetStringFormatted("PUNISHMENT_VALUE_NAME", xFrom1);
+            tmp.text = Language.GetStringFormatted("PUNISHMENT_VALUE_NAME", punishments);
         }
 
         OnPunishmentBarDrawn?.Invoke(gameObject);

@@ -76,12 +76,12 @@ namespace RiskOfRoutes
             GameObject colossusPortalPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC2/PortalColossus.prefab").WaitForCompletion();
             GameObject arenaPortalPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/PortalArena/PortalArena.prefab").WaitForCompletion();
             GameObject haunterPortalPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC3/HardwareProgPortal.prefab").WaitForCompletion();
-            GameObject haunterPortalPrefabSNOW_AND_MUSHROOM_IF_DRUNK = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC3/HardwareProgPortal_Haunt.prefab").WaitForCompletion();
+            GameObject hauntPortalPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC3/HardwareProgPortal_Haunt.prefab").WaitForCompletion();
             GameObject destinationPortalPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC2/PM DestinationPortal.prefab").WaitForCompletion();
             GameObject seerStationPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/bazaar/SeerStation.prefab").WaitForCompletion();
             GameObject teleporterPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Teleporters/Teleporter1.prefab").WaitForCompletion();
             GameObject voidTeleporterPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Teleporters/LunarTeleporter Variant.prefab").WaitForCompletion();
-            List<GameObject> prefabsToAddComponents = new List<GameObject>() { shopPortalPrefab, colossusPortalPrefab, goldShorePortalPrefab, arenaPortalPrefab, haunterPortalPrefab, haunterPortalPrefabSNOW_AND_MUSHROOM_IF_DRUNK,destinationPortalPrefab, seerStationPrefab, teleporterPrefab, voidTeleporterPrefab };
+            List<GameObject> prefabsToAddComponents = new List<GameObject>() { shopPortalPrefab, colossusPortalPrefab, goldShorePortalPrefab, arenaPortalPrefab, haunterPortalPrefab, hauntPortalPrefab,destinationPortalPrefab, seerStationPrefab, teleporterPrefab, voidTeleporterPrefab };
             foreach (GameObject portalPrefab in prefabsToAddComponents)
             {
                 Log.Info("AddRouteManagersToPortalPrefabs: Adding route portal manager to portal " + portalPrefab.name);
@@ -611,11 +611,11 @@ namespace RiskOfRoutes
                 routePortalManager.NetworkisUsingModifiers = true;
                 routePortalManager.NetworkisUsingSceneExit = true;
                 SamplePlugin.StageModifierDirector.instance.GetNextStageModifiers(routePortalObject);
-                Vector3 position2 = position - routePortalObject.transform.position;
-                position2.y = 0f;
-                if (position2 != Vector3.zero)
+                Vector3 direction = position - routePortalObject.transform.position;
+                direction.y = 0f;
+                if (direction != Vector3.zero)
                 {
-                    routePortalObject.transform.rotation = Quaternion.LookRotation(position2);
+                    routePortalObject.transform.rotation = Quaternion.LookRotation(direction);
                 }
                 SamplePlugin.StageModifierDirector.instance.AddRoutePortalInstance(routePortalObject);
             }

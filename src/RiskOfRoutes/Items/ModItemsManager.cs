@@ -55,13 +55,13 @@ namespace RiskOfRoutes.Items
 
             Log.Info("Dropping false son reward");
 
-            Vector3 vector = Quaternion.AngleAxis(UnityEngine.Random.Range(0, 360), Vector3.up) * (Vector3.up * 40f + Vector3.forward * 5f);
+            Vector3 velocity = Quaternion.AngleAxis(UnityEngine.Random.Range(0, 360), Vector3.up) * (Vector3.up * 40f + Vector3.forward * 5f);
             Vector3 position = self.cachedDeathPosition + self.rewardOffset;
             PickupDropletController.CreatePickupDroplet(new GenericPickupController.CreatePickupInfo
             {
                 pickupIndex = PickupCatalog.FindPickupIndex(falseSonBless.itemIndex),
                 rotation = Quaternion.identity,
-            }, position, vector);
+            }, position, velocity);
         }
     }
 }

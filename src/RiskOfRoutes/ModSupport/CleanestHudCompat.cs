@@ -41,7 +41,7 @@ namespace RiskOfRoutes.ModSupport
             {
                 if (RiskOfRoutes.cleanestHudCompat.Value)
                 {
-                    Color c;
+                    Color outlineColor;
 
 
 
@@ -49,44 +49,44 @@ namespace RiskOfRoutes.ModSupport
                     switch (mg.routeNode.portalType)
                     {
                         case RoutePortalType.Combat:
-                            c = new Color(191f / 255f, 77f / 255f, 0f / 255f, 1f);
+                            outlineColor = new Color(191f / 255f, 77f / 255f, 0f / 255f, 1f);
                             break;
                         case RoutePortalType.Utility:
-                            c = new Color(22f / 255f, 0f / 255f, 191f / 255f, 1f);
+                            outlineColor = new Color(22f / 255f, 0f / 255f, 191f / 255f, 1f);
                             break;
                         case RoutePortalType.Heal:
-                            c = new Color(34f / 255f, 191f / 255f, 0f / 255f, 1f);
+                            outlineColor = new Color(34f / 255f, 191f / 255f, 0f / 255f, 1f);
                             break;
                         case RoutePortalType.ChefType:
-                            c = new Color(121f / 255f, 191f / 255f, 10f / 255f, 1f);
+                            outlineColor = new Color(121f / 255f, 191f / 255f, 10f / 255f, 1f);
                             break;
                         case RoutePortalType.Rare:
-                            c = new Color(191f / 255f, 8f / 255f, 0f / 255f, 1f);
+                            outlineColor = new Color(191f / 255f, 8f / 255f, 0f / 255f, 1f);
                             break;
                         case RoutePortalType.DroneType:
-                            c = new Color(27f / 255f, 66f / 255f, 191f / 255f, 1f);
+                            outlineColor = new Color(27f / 255f, 66f / 255f, 191f / 255f, 1f);
                             break;
                         default:
-                            c = new Color(10f / 255f, 64f / 255f, 191f / 255f, 1f);
+                            outlineColor = new Color(10f / 255f, 64f / 255f, 191f / 255f, 1f);
                             break;
                     }
                     Log.Info("ПогнаооФж");
                     GameObject tbOutline = routePortalPanel.transform.Find("Outline").gameObject;
 
-                    GameObject readIcon = null;
+                    GameObject readyPanel = null;
                     foreach (SkillIcon icon in CleanestHud.Main.MyHud.skillIcons)
                     {
-                        readIcon = icon.isReadyPanelObject;
+                        readyPanel = icon.isReadyPanelObject;
                     }
 
-                    Image skillIcon = readIcon.GetComponent<Image>();
+                    Image skillIcon = readyPanel.GetComponent<Image>();
 
                     tbOutline.GetComponent<Image>().sprite = skillIcon.sprite;
-                    tbOutline.GetComponent<Image>().color = c;
+                    tbOutline.GetComponent<Image>().color = outlineColor;
 
                     GameObject portraitOutline = routePortalPanel.transform.Find("PortraitRect/Outline").gameObject;
                     portraitOutline.GetComponent<Image>().sprite = skillIcon.sprite;
-                    portraitOutline.GetComponent<Image>().color = c;
+                    portraitOutline.GetComponent<Image>().color = outlineColor;
 
                     GameObject portraitBG = routePortalPanel.transform.Find("PortraitRect").gameObject;
                     portraitBG.GetComponent<Image>().color = new Color(0.102f, 0.0118f, 0.102f, 0.576f);

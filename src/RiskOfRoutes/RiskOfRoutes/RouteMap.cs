@@ -76,11 +76,11 @@ public class RouteMap
     {
         //Assign rewards
 
-        WeightedSelection<RoutePortalType> deafultSelector = new WeightedSelection<RoutePortalType>(8);
-        deafultSelector.AddChoice(RoutePortalType.Heal, 1);
-        deafultSelector.AddChoice(RoutePortalType.Combat, 1);
-        deafultSelector.AddChoice(RoutePortalType.Utility, 1);
-        deafultSelector.AddChoice(RoutePortalType.DroneType, 1);
+        WeightedSelection<RoutePortalType> defaultSelector = new WeightedSelection<RoutePortalType>(8);
+        defaultSelector.AddChoice(RoutePortalType.Heal, 1);
+        defaultSelector.AddChoice(RoutePortalType.Combat, 1);
+        defaultSelector.AddChoice(RoutePortalType.Utility, 1);
+        defaultSelector.AddChoice(RoutePortalType.DroneType, 1);
 
         WeightedSelection<RoutePortalType> mainSelector = new WeightedSelection<RoutePortalType>(8);
         mainSelector.AddChoice(RoutePortalType.Heal, 1);
@@ -95,7 +95,7 @@ public class RouteMap
         {
             if (mapGrid[x, 1].portalType != RoutePortalType.None)
             {
-                mapGrid[x, 1].portalType = deafultSelector.Evaluate(rng.nextNormalizedFloat);
+                mapGrid[x, 1].portalType = defaultSelector.Evaluate(rng.nextNormalizedFloat);
             }
 
             if (mapGrid[x, 3].portalType != RoutePortalType.None)

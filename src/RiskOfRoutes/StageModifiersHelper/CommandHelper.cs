@@ -203,7 +203,7 @@ namespace RiskOfRoutes.Helpers
         }
 
         [ConCommand(commandName = "bossAspectHook", flags = ConVarFlags.ExecuteOnServer, helpText = "Get modifiers banned for run")]
-        static void CCBossAscpect(ConCommandArgs args)
+        static void CCBossAspect(ConCommandArgs args)
         {
         }
 
@@ -306,13 +306,13 @@ namespace RiskOfRoutes.Helpers
         static void CCGetDccs(ConCommandArgs args)
         {
             Log.Info($"Available enemies");
-            var list = ClassicStageInfo.instance.monsterSelection;
-            if (list != null)
+            var selection = ClassicStageInfo.instance.monsterSelection;
+            if (selection != null)
             {
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < selection.Count; i++)
                 {
-                    var category = list.GetChoice(i);
-                    var card = category.value;
+                    var choice = selection.GetChoice(i);
+                    var card = choice.value;
                     Log.Info($"DirectorCard {card.spawnCard.name}, cost: {card.cost}, weight: {card.selectionWeight}");
                 }
             }
@@ -338,15 +338,15 @@ namespace RiskOfRoutes.Helpers
         [ConCommand(commandName = "availableElites", flags = ConVarFlags.ExecuteOnServer, helpText = "Get all elites that can spawn on current stage")]
         static void CCGetElitesAvailable(ConCommandArgs args)
         {
-            var affixField = typeof(CombatDirector).GetField("eliteTiers", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-            if (affixField != null)
+            var eliteTiersField = typeof(CombatDirector).GetField("eliteTiers", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            if (eliteTiersField != null)
             {
-                var array = (CombatDirector.EliteTierDef[])affixField.GetValue(null);
-                Log.Info($"Tier count{array.Length}");
-                for (int i = 0; i < array.Length; i++)
+                var eliteTiers = (CombatDirector.EliteTierDef[])eliteTiersField.GetValue(null);
+                Log.Info($"Tier count{eliteTiers.Length}");
+                for (int i = 0; i < eliteTiers.Length; i++)
                 {
-                    Log.Info($"Tier{i + 1}: {array[i].availableDefs.Count}");
-                    foreach (var eliteDef in array[i].availableDefs)
+                    Log.Info($"Tier{i + 1}: {eliteTiers[i].availableDefs.Count}");
+                    foreach (var eliteDef in eliteTiers[i].availableDefs)
                     {
                         if (eliteDef != null)
                             Log.Info($"\t {eliteDef.name}");
@@ -532,8 +532,8 @@ namespace RiskOfRoutes.Helpers
             teleportInteraction.holdoutZoneController.charge = 0.99f;
             if (teleportInteraction.bossGroup && teleportInteraction.bossGroup.combatSquad)
             {
-                var array = new List<CharacterMaster>(teleportInteraction.bossGroup.combatSquad.readOnlyMembersList);
-                foreach (var characterMaster in array)
+                var bossMembers = new List<CharacterMaster>(teleportInteraction.bossGroup.combatSquad.readOnlyMembersList);
+                foreach (var characterMaster in bossMembers)
                 {
                     CharacterBody characterBody = characterMaster.GetBody();
                     if (characterBody && characterBody.healthComponent && characterBody.healthComponent.alive)
@@ -663,8 +663,8 @@ namespace RiskOfRoutes.Helpers
         [ConCommand(commandName = "fing", flags = ConVarFlags.ExecuteOnServer)]
         static void CCFindShopPortal(ConCommandArgs args)
         {
-            var f = GameObject.Find("Node");
-            if (f == null)
+            var nodeObject = GameObject.Find("Node");
+            if (nodeObject == null)
             {
                 Log.Error($"Could not find it");
                 return;
@@ -672,11 +672,11 @@ namespace RiskOfRoutes.Helpers
             else
             {
                 Log.Info($"Found it");
-                foreach (var c in f.GetComponentsInChildren<Component>())
+                foreach (var c in nodeObject.GetComponentsInChildren<Component>())
                 {
                     Log.Info(c.GetType());
                 }
-                var exitControl = f.GetComponent<SceneExitController>();
+                var exitControl = nodeObject.GetComponent<SceneExitController>();
                 Log.Info(exitControl.destinationScene);
                 Log.Info(exitControl.useRunNextStageScene);
             }

@@ -274,8 +274,8 @@ namespace RiskOfRoutes.UI
                 modIconLayoutElement.flexibleWidth = 0;
 
 
-                var rectTra = modIconObj.GetComponent<RectTransform>();
-                rectTra.sizeDelta = new Vector2(32f, 32f);
+                var rectTransform = modIconObj.GetComponent<RectTransform>();
+                rectTransform.sizeDelta = new Vector2(32f, 32f);
 
                 // Add the stack count to the modifier icon
                 AddStackTextToImage(mod.stack, modIconImg);
@@ -475,9 +475,9 @@ namespace RiskOfRoutes.UI
      
             
             routePortalPanel.gameObject.SetActive(true);
-            foreach (var x in mg.stageModifiers)
+            foreach (var entry in mg.stageModifiers)
             {
-                var split = x.Split('=');
+                var split = entry.Split('=');
                 if (split.Length < 2)
                 {
                     continue;
@@ -492,7 +492,7 @@ namespace RiskOfRoutes.UI
                     continue;
                 }
 
-                ModifierSync creation = new ModifierSync()
+                ModifierSync modifier = new ModifierSync()
                 {
                     name = defName,
                     stack = stack
@@ -501,10 +501,10 @@ namespace RiskOfRoutes.UI
                 string currText = "";
                 if (RiskOfRoutes.routePanelShowsOnlyNames.Value)
                 {
-                    currText = "- " + StageModifierCatalog.GetModifierNameFormatted(creation, modDef);
+                    currText = "- " + StageModifierCatalog.GetModifierNameFormatted(modifier, modDef);
                 } else
                 {
-                    currText = "- " + StageModifierCatalog.GetModifierDescriptionFormatted(creation, modDef);
+                    currText = "- " + StageModifierCatalog.GetModifierDescriptionFormatted(modifier, modDef);
                 }
 
                 if (!modDef.isNegative)
@@ -640,7 +640,6 @@ namespace RiskOfRoutes.UI
                 bool mapStateChanged = lastViewedMapState != StageModifierDirector.instance.mapState;
                 bool updateMap = infoKeyPressed || hoveringOverPortal || mapStateChanged;
 
-                var cont = contextManager;
                 if (updateMap)
                 {
                     Vector2 nodeCoords;
@@ -677,14 +676,14 @@ namespace RiskOfRoutes.UI
                     }
 
 
-                    if (cont != null && cont.contextDisplay != null && CleanestHudCompat.enabled)
+                    if (contextManager != null && contextManager.contextDisplay != null && CleanestHudCompat.enabled)
                     {
                         Vector3 targetPos = new Vector3(-250f, 60f, 0f);
 
                         // Only update if it's actually different
-                        if (cont.contextDisplay.transform.localPosition != targetPos)
+                        if (contextManager.contextDisplay.transform.localPosition != targetPos)
                         {
-                            cont.contextDisplay.transform.localPosition = targetPos;
+                            contextManager.contextDisplay.transform.localPosition = targetPos;
                         }
                     }
                 } else
@@ -695,27 +694,27 @@ namespace RiskOfRoutes.UI
                         routeMapPanel.SetActive(false);
                         lastViewedNodeCoords = new Vector2(-1, -1); //Reset to send an update towards the map next time its shown
 
-                        if (cont != null && cont.contextDisplay != null)
+                        if (contextManager != null && contextManager.contextDisplay != null)
                         {
                             Vector3 origPos = new Vector3(172.8f, 0f, 0f);
 
                             // Only update if it's actually different
-                            if (cont.contextDisplay.transform.localPosition != origPos)
+                            if (contextManager.contextDisplay.transform.localPosition != origPos)
                             {
-                                cont.contextDisplay.transform.localPosition = origPos;
+                                contextManager.contextDisplay.transform.localPosition = origPos;
                             }
                         }
                     }
                     else
                     {
-                        if (cont != null && cont.contextDisplay != null)
+                        if (contextManager != null && contextManager.contextDisplay != null)
                         {
                             Vector3 origPos = new Vector3(172.8f, 0f, 0f);
 
                             // Only update if it's actually different
-                            if (cont.contextDisplay.transform.localPosition != origPos)
+                            if (contextManager.contextDisplay.transform.localPosition != origPos)
                             {
-                                cont.contextDisplay.transform.localPosition = origPos;
+                                contextManager.contextDisplay.transform.localPosition = origPos;
                             }
                         }
                     }

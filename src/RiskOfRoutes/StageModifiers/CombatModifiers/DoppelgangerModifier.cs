@@ -51,9 +51,9 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
         {
             var seconds = Mathf.Max(defaultTime - SamplePlugin.StageModifierDirector.instance.doppelStackTime * (stack - 1), 60f);
 
-            int q = Mathf.RoundToInt(seconds);
-            int m = q / 60;
-            int s = q % 60;
+            int totalSeconds = Mathf.RoundToInt(seconds);
+            int m = totalSeconds / 60;
+            int s = totalSeconds % 60;
             if (s > 0)
                 return Language.GetStringFormatted("DOPPELGANGER_TIME", m, s);
 
@@ -62,20 +62,20 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
 
         private void PerformInvasion()
         {
-            var player = PlayerCharacterMasterController.instances;
-            Log.Info(player.Count);
+            var players = PlayerCharacterMasterController.instances;
+            Log.Info(players.Count);
 
-            foreach (PlayerCharacterMasterController pp in PlayerCharacterMasterController.instances)
+            foreach (PlayerCharacterMasterController player in PlayerCharacterMasterController.instances)
             {
-                if (!pp || !pp.master)
+                if (!player || !player.master)
                     continue;
 
-                if (pp.master.IsDeadAndOutOfLivesServer())
+                if (player.master.IsDeadAndOutOfLivesServer())
                 {
                     continue;
                 }
 
-                CreateDoppelganger(pp.master, Run.instance.stageRng);
+                CreateDoppelganger(player.master, Run.instance.stageRng);
             }
         }
 

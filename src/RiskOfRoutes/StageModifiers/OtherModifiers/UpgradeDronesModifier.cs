@@ -45,11 +45,11 @@ namespace RiskOfRoutes.StageModifiers.OtherModifiers
                     if (!minionOwnership)
                         continue;
 
-                    CharacterMaster component = minionOwnership.GetComponent<CharacterMaster>();
+                    CharacterMaster minionMaster = minionOwnership.GetComponent<CharacterMaster>();
 
-                    if (component && component.inventory)
+                    if (minionMaster && minionMaster.inventory)
                     {
-                        component.inventory.GiveItemPermanent(DLC3Content.Items.DroneUpgradeHidden, 1);
+                        minionMaster.inventory.GiveItemPermanent(DLC3Content.Items.DroneUpgradeHidden, 1);
                     }
                 }
             }

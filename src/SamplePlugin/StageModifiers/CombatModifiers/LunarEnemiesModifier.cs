@@ -130,15 +130,15 @@ namespace SamplePlugin.StageModifiers.CombatModifiers
 
             lunarEnemies = new List<DirectorCard>();
             List<CharacterSpawnCard> spawnCards = new List<CharacterSpawnCard>();
-            var buildDependentCharacterSpawnCard = Addressables.LoadAssetAsync<CharacterSpawnCard>("RoR2/Base/LunarWisp/cscLunarWisp.asset");
-            var buildDependentCharacterSpawnCard2 = Addressables.LoadAssetAsync<CharacterSpawnCard>("RoR2/Base/LunarGolem/cscLunarGolem.asset");
-            var buildDependentCharacterSpawnCard3 = Addressables.LoadAssetAsync<CharacterSpawnCard>("RoR2/Base/LunarExploder/cscLunarExploder.asset");
-            var wispSC = buildDependentCharacterSpawnCard.WaitForCompletion();
-            var GolemSC = buildDependentCharacterSpawnCard2.WaitForCompletion();
-            var ExploderSC = buildDependentCharacterSpawnCard3.WaitForCompletion();
+            var wispHandle = Addressables.LoadAssetAsync<CharacterSpawnCard>("RoR2/Base/LunarWisp/cscLunarWisp.asset");
+            var golemHandle = Addressables.LoadAssetAsync<CharacterSpawnCard>("RoR2/Base/LunarGolem/cscLunarGolem.asset");
+            var exploderHandle = Addressables.LoadAssetAsync<CharacterSpawnCard>("RoR2/Base/LunarExploder/cscLunarExploder.asset");
+            var wispSC = wispHandle.WaitForCompletion();
+            var golemSC = golemHandle.WaitForCompletion();
+            var exploderSC = exploderHandle.WaitForCompletion();
             var lunarWisp = UnityEngine.Object.Instantiate(wispSC);
-            var lunarGolem = UnityEngine.Object.Instantiate(GolemSC);
-            var lunarExploder = UnityEngine.Object.Instantiate(ExploderSC);
+            var lunarGolem = UnityEngine.Object.Instantiate(golemSC);
+            var lunarExploder = UnityEngine.Object.Instantiate(exploderSC);
             lunarWisp.directorCreditCost = miniBossCost;
             lunarGolem.directorCreditCost = miniBossCost;
             lunarExploder.directorCreditCost = basicCost;

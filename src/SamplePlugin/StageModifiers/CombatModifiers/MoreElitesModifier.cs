@@ -34,18 +34,18 @@ namespace SamplePlugin.StageModifiers.CombatModifiers
 
             if (fieldInfo != null)
             {
-                var value = (CombatDirector.EliteTierDef[])fieldInfo.GetValue(null);
-                RiskOfRoutes.Log.Info($"Tier count{value.Length}");
-                for (int i = 0; i < (value.Length - 1); i++)
+                var eliteTiers = (CombatDirector.EliteTierDef[])fieldInfo.GetValue(null);
+                RiskOfRoutes.Log.Info($"Tier count{eliteTiers.Length}");
+                for (int i = 0; i < (eliteTiers.Length - 1); i++)
                 {
-                    var tier = value[i];
+                    var tier = eliteTiers[i];
                     if (tier == null) continue;
                     if (tier.costMultiplier == 1f) continue;
-                    float icomplete = (1f - defaultPercent) - ((stack - 1) * RiskOfRoutes.RiskOfRoutes.elitesStackPercent.Value / 100f);
+                    float discount = (1f - defaultPercent) - ((stack - 1) * RiskOfRoutes.RiskOfRoutes.elitesStackPercent.Value / 100f);
 
-                    RiskOfRoutes.Log.Info($"Cost for elite tier {tier} lowered by {(stack - 1) * RiskOfRoutes.RiskOfRoutes.elitesStackPercent.Value / 100f}: {tier.costMultiplier}->{tier.costMultiplier * icomplete}");
+                    RiskOfRoutes.Log.Info($"Cost for elite tier {tier} lowered by {(stack - 1) * RiskOfRoutes.RiskOfRoutes.elitesStackPercent.Value / 100f}: {tier.costMultiplier}->{tier.costMultiplier * discount}");
                     tierAndInitialPrice.Add(tier, tier.costMultiplier);
-                    tier.costMultiplier = Mathf.Max(tier.costMultiplier * icomplete, 1f);
+                    tier.costMultiplier = Mathf.Max(tier.costMultiplier * discount, 1f);
                 }
             }
         }

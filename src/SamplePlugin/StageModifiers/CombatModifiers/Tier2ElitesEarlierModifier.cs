@@ -36,8 +36,8 @@ namespace SamplePlugin.StageModifiers.CombatModifiers
             FieldInfo fieldInfo = typeof(CombatDirector).GetField("eliteTiers", BindingFlags.NonPublic | BindingFlags.Static);
             if (fieldInfo == null) return;
 
-            var value = (CombatDirector.EliteTierDef[])fieldInfo.GetValue(null);
-            foreach (var tier in value)
+            var eliteTiers = (CombatDirector.EliteTierDef[])fieldInfo.GetValue(null);
+            foreach (var tier in eliteTiers)
             {
                 // Post-loop tier: Malachite and Celestine elites
                 if (tier == null || tier.eliteTypes == null) continue;

@@ -32,7 +32,7 @@ namespace SamplePlugin.StageModifiers.SceneModifiers
             RiskOfRoutes.Log.Info(string.Format("{0}: Drone stack percent is {1}", nameof(PopulateDrones), percent));
             RiskOfRoutes.Log.Info(nameof(PopulateDrones) + ": Spawning more drones");
             var stageInfo = ClassicStageInfo.instance;
-            WeightedSelection<DirectorCard> interactableMonsters = new WeightedSelection<DirectorCard>(8);
+            WeightedSelection<DirectorCard> droneSelection = new WeightedSelection<DirectorCard>(8);
 
             var dronesCategory = stageInfo.interactableCategories.categories.FirstOrDefault((DirectorCardCategorySelection.Category c) => c.name == "Drones");
             if (dronesCategory.cards == null || dronesCategory.cards.Length == 0)
@@ -44,14 +44,14 @@ namespace SamplePlugin.StageModifiers.SceneModifiers
             {
                 if (card.IsAvailable())
                 {
-                    interactableMonsters.AddChoice(card, card.selectionWeight);
+                    droneSelection.AddChoice(card, card.selectionWeight);
                 }
             }
 
-            int num = 100;
-            while (interactibleCredits > 0 && num > 0)
+            int attempts = 100;
+            while (interactibleCredits > 0 && attempts > 0)
             {
-                var card = SelectCard(interactableMonsters, interactibleCredits);
+                var card = SelectCard(droneSelection, interactibleCredits);
                 if (card == null) break;
                 if (!card.IsAvailable())
                 {
@@ -68,7 +68,7 @@ namespace SamplePlugin.StageModifiers.SceneModifiers
                     interactibleCredits -= card.cost;
                     dronesPlaced++;
                 }
-                num--;
+                attempts--;
             }
             RiskOfRoutes.Log.Info(string.Format("{0}: Spawned {1} more drones", nameof(PopulateDrones), dronesPlaced));
         }

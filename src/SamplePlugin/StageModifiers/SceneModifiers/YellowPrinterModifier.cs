@@ -62,10 +62,10 @@ namespace SamplePlugin.StageModifiers.SceneModifiers
                     shopTerminalBehaviour.dropTable = null;
                     shopTerminalBehaviour.selfGeneratePickup = false;
 
-                    var randomRedItem = Run.instance.stageRng.NextElementUniform(yellowItems);
+                    var randomYellowItem = Run.instance.stageRng.NextElementUniform(yellowItems);
                     UniquePickup uniquePickup = new UniquePickup
                     {
-                        pickupIndex = randomRedItem,
+                        pickupIndex = randomYellowItem,
                     };
                     shopTerminalBehaviour.SetPickup(uniquePickup, false);
                 }
