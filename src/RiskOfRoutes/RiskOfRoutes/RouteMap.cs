@@ -126,10 +126,9 @@ public class RouteMap
     public RouteNode GetRandomNodeOnFloor(int floor, Xoroshiro128Plus rng)
     {
         List<RouteNode> nodes = new List<RouteNode>();
-        int targetLevel = (int)floor;
         for (int x = 0; x < width; x++)
         {
-            RouteNode node = mapGrid[x, targetLevel];
+            RouteNode node = mapGrid[x, floor];
             if (node != null && node.portalType != RoutePortalType.None) nodes.Add(node);
         }
         return rng.NextElementUniform(nodes);

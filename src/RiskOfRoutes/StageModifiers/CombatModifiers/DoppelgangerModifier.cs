@@ -108,7 +108,7 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
             DirectorCore.GetMonsterSpawnDistance(monsterSpawnDistance, out placementRule.minDistance, out placementRule.maxDistance);
 
             var directorSpawnRequest = new DirectorSpawnRequest(doppelgangerSpawnCard, placementRule, rng);
-            directorSpawnRequest.teamIndexOverride = new TeamIndex?(TeamIndex.Monster);
+            directorSpawnRequest.teamIndexOverride = TeamIndex.Monster;
             directorSpawnRequest.ignoreTeamMemberLimit = true;
 
             CombatSquad combatSquad = null;

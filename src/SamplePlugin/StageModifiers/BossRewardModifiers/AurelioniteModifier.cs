@@ -44,7 +44,7 @@ namespace SamplePlugin.StageModifiers.BossRewardModifiers
                 spawnOnTarget = teleporter.transform
             };
             var directorSpawnRequest = new DirectorSpawnRequest(spawnCard, placementRule, Run.instance.stageRng);
-            directorSpawnRequest.teamIndexOverride = new TeamIndex?(TeamIndex.Player);
+            directorSpawnRequest.teamIndexOverride = TeamIndex.Player;
             directorSpawnRequest.ignoreTeamMemberLimit = true;
 
             var spawnResult = DirectorCore.instance.TrySpawnObject(directorSpawnRequest);
