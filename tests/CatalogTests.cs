@@ -9,7 +9,7 @@ using Xunit;
 using Console = System.Console;
 using Plugin = RiskOfRoutes.RiskOfRoutes;
 
-// Jobs 2 (modifier catalog) and 3 (run start), and the catalog rules they rest on.
+// The modifier catalog and the run start, and the catalog rules they rest on.
 public class CatalogTests
 {
     // The onLoad handler that reads the ban lists from the config, as RoR2Application.onLoad runs it.

@@ -10,7 +10,7 @@ using SamplePlugin.StageModifiers.OtherModifiers;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Job 6 (reserved modifiers applied on the next stage, ended when it is left, a new map after a loop) and job 7 for the combat,
+// Reserved modifiers applied on the next stage, ended when it is left, a new map after a loop; and the effects of the combat,
 // boss-reward and artifact modifiers: each made by StageModifierCatalog.StageModifierFromDef and started/ended as the director does.
 public class CombatModifierTests
 {

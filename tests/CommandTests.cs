@@ -9,7 +9,7 @@ using Xunit;
 using Mod = RiskOfRoutes.RiskOfRoutes;
 using Object = UnityEngine.Object;
 
-// Jobs 12 (console commands) and 13 (debug keys).
+// The console commands and the debug keys.
 public class CommandTests
 {
     static StageModifierDirector D => StageModifierDirector.instance;

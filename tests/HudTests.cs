@@ -14,7 +14,7 @@ using Xunit;
 using Mod = RiskOfRoutes.RiskOfRoutes;
 using Object = UnityEngine.Object;
 
-// Jobs 10 (HUD), 18 (CleanestHud compatibility), 20 (portal looks).
+// The HUD, the CleanestHud compatibility and the portal looks.
 public class HudTests
 {
     static readonly Color Visited = new Color(0.887f, 0.87f, 0.172f, 1f);

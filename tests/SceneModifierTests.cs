@@ -15,8 +15,8 @@ using Xunit;
 using Mod = RiskOfRoutes.RiskOfRoutes;
 using Object = UnityEngine.Object;
 
-// Job 7 for the scene, printer, drone, repair, mountain, soul-cost and lunar-item modifiers (reserved as a portal does, started by the
-// director on the next stage, ended when it is left), and jobs 14-17: teleporter holograms, Mystery artifact, soul cost, False Son's Heart.
+// The effects of the scene, printer, drone, repair, mountain, soul-cost and lunar-item modifiers (reserved as a portal does, started by the
+// director on the next stage, ended when it is left), and the teleporter holograms, Mystery artifact, soul cost and False Son's Heart.
 public class SceneModifierTests
 {
     static StageModifierDirector Director => StageModifierDirector.instance;

@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 using Plugin = RiskOfRoutes.RiskOfRoutes;
 
-// Job 11: the Risk Of Options button entries, their popouts, the popout state cycle and the config strings they write.
+// The Risk Of Options button entries, their popouts, the popout state cycle and the config strings they write.
 public class SettingsTests
 {
     public const string ModdedArtifact = "TestModdedArtifact";
