@@ -661,7 +661,7 @@ namespace RiskOfRoutes.Helpers
             DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(def, placementRule, RoR2Application.rng));
         }
         [ConCommand(commandName = "fing", flags = ConVarFlags.ExecuteOnServer)]
-        static void CCFindShopPortal(ConCommandArgs args)
+        static void CCFindNode(ConCommandArgs args)
         {
             var nodeObject = GameObject.Find("Node");
             if (nodeObject == null)
