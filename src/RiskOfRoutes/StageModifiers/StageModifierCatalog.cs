@@ -437,27 +437,14 @@ namespace RiskOfRoutes.StageModifiers
                 // Check for modded items from the config that we'll use to overwrite the modifiers in the pool tiers
                 var moddedArtifact = moddedArtifactsTierConfig.FirstOrDefault(defInfo => defInfo.name == defName);
                 var moddedLunar = moddedLunarsTierConfig.FirstOrDefault(defInfo => (defInfo.name + "_LunarItem") == defName);
+                var moddedConfig = moddedArtifact ?? moddedLunar;
 
                 ModifierDef copyDef = modifierDef;
 
                 // If they match, then change tier of the existing copyDef to the config one
-                if (moddedArtifact != null)
+                if (moddedConfig != null)
                 {
-                    copyDef = new ModifierDef(name: defName, tier: moddedArtifact.tier, weight: modifierDef.weight, isNegative: moddedArtifact.isNegative)
-                    {
-                        spriteIcon = modifierDef.spriteIcon,
-                        isArtifact = modifierDef.isArtifact,
-                        isAvailable = modifierDef.isAvailable,
-                        isStackable = modifierDef.isStackable,
-
-                        nameToken = modifierDef.nameToken,
-                        descriptionToken = modifierDef.descriptionToken,
-                        conflictList = modifierDef.conflictList
-                    };
-                }
-                else if (moddedLunar != null)
-                {
-                    copyDef = new ModifierDef(name: defName, tier: moddedLunar.tier, weight: modifierDef.weight, isNegative: moddedLunar.isNegative)
+                    copyDef = new ModifierDef(name: defName, tier: moddedConfig.tier, weight: modifierDef.weight, isNegative: moddedConfig.isNegative)
                     {
                         spriteIcon = modifierDef.spriteIcon,
                         isArtifact = modifierDef.isArtifact,

@@ -15,6 +15,7 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
 
         static float defaultTime = 240;
         float coolDown = 0f;
+        float invasionInterval => Mathf.Max(defaultTime - RiskOfRoutes.doppelStackTime.Value * (stack - 1), 60f);
 
         public DoppelgangerModifier(int stack)
         {
@@ -28,7 +29,7 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
 
         public override void OnStart()
         {
-            coolDown = Run.instance.fixedTime + Mathf.Max(defaultTime - RiskOfRoutes.doppelStackTime.Value * (stack - 1), 60f);
+            coolDown = Run.instance.fixedTime + invasionInterval;
             On.RoR2.Run.FixedUpdate += Run_FixedUpdate;
         }
 
@@ -43,7 +44,7 @@ namespace RiskOfRoutes.StageModifiers.CombatModifiers
             {
                 Log.Info("Here doppel");
                 PerformInvasion();
-                coolDown = self.fixedTime + Mathf.Max(defaultTime - RiskOfRoutes.doppelStackTime.Value * (stack - 1), 60f);
+                coolDown = self.fixedTime + invasionInterval;
             }
         }
 
